@@ -7,13 +7,6 @@ using System.Data.OleDb;
 
 using System.Resources;
 
-using DeviceInterface;
-using DevicesInterface;
-using ProductsDefinition;
-using iBG500UsbInterface;
-using MessagingToolkit.Barcode.Bluetooth;
-using giSamDLL;
-using MessagingToolkit.QRCode.Codec;
 using Microsoft.Reporting.WinForms;
 
 namespace Report1

@@ -6,10 +6,6 @@ using System.Windows.Forms;
 
 namespace Report1 {
     public partial class Form1 : Form {
-        private const string sDateTimeFormatString = "yyyy-M-d H:m:s", sDateTimeFormatString2 = "yyyy-M-d";
-        public int ClockPrebr, ClockPrelu, ClockPredi, ClockPostbr, ClockPostlu, ClockPostdi, ClockBedti;
-        private System.ComponentModel.IContainer components;
-        public string Unit;
 
         private void menuTestgen_Click(object sender, EventArgs e) {
             var r = new Random(DateTime.Now.Millisecond + DateTime.Now.Second + DateTime.Now.Minute + DateTime.Now.Hour);

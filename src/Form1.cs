@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Report1.DataClass;
 using Microsoft.Reporting.WinForms;
-using Report1.Language;
 using System.Collections;
 using System.Data;
 using System.IO.Ports;

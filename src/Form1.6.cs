@@ -74,7 +74,7 @@ namespace Report1 {
             }
         }
 
-        private bool IsDuplicateUserID(string sNewUid) {
+        internal bool IsDuplicateUserID(string sNewUid) {
             dataQuery dq = new dataQuery();
             // Doubling single quotes keeps the ID a single SQL string literal.
             string un = $"select count(UserID) from dtUserInfo where UserID = '{sNewUid?.Replace("'", "''")}'";

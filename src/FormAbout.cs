@@ -25,14 +25,14 @@ namespace Report1
             lbCopyright.Text = mf.m_Oem_Copyright;
             picLogo.Image = mf.m_Oem_ImageLogo;
             lbVersion.Text = "Version " + Application.ProductVersion;
-            lbDllVersion.Text = "MeterUsb version " + (mf.m_dllVersion ?? "unknown (not reported)");
+            lbDllVersion.Text = "MeterUsb version: " + (mf.m_dllVersion ?? "not available");
         }
 
         private Label AddLabel(int y)
         {
             Label lb = new Label();
             lb.Location = new Point(126, y);
-            lb.Size = new Size(222, 26);
+            lb.Size = new Size(282, 30);
             Controls.Add(lb);
             return lb;
         }
@@ -44,23 +44,23 @@ namespace Report1
             SuspendLayout();
             lbTitle = AddLabel(12);
             lbTitle.Name = "lbTitle";
-            lbCopyright = AddLabel(42);
+            lbCopyright = AddLabel(44);
             lbCopyright.Name = "lbCopyright";
-            lbVersion = AddLabel(72);
+            lbVersion = AddLabel(76);
             lbVersion.Name = "lbVersion";
-            lbDllVersion = AddLabel(102);
+            lbDllVersion = AddLabel(108);
             lbDllVersion.Name = "lbDllVersion";
             picLogo.Location = new Point(12, 12);
             picLogo.Name = "picLogo";
             picLogo.Size = new Size(100, 100);
             picLogo.SizeMode = PictureBoxSizeMode.Zoom;
             btnOK.DialogResult = DialogResult.OK;
-            btnOK.Location = new Point(273, 140);
+            btnOK.Location = new Point(333, 150);
             btnOK.Name = "btnOK";
             btnOK.Size = new Size(75, 23);
             btnOK.Text = "OK";
             AcceptButton = btnOK;
-            ClientSize = new Size(360, 175);
+            ClientSize = new Size(420, 185);
             Controls.Add(picLogo);
             Controls.Add(btnOK);
             FormBorderStyle = FormBorderStyle.FixedDialog;

@@ -150,13 +150,15 @@ namespace Report1
         }
 
         /// <summary>
-        /// Download starts the meter download; a button set to "Close" closes the dialog.
+        /// Download starts the meter download, which the dialog cannot be closed during (the
+        /// worker would be left setting a closed dialog); a button set to "Close" closes it.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
             if (this.button1.Text != "Close" && this.mainForm.StartLoad() == 1)
             {
                 this.button1.Enabled = false;
+                this.ControlBox = false;
                 this.Cursor = Cursors.WaitCursor;
             }
             else
@@ -171,6 +173,7 @@ namespace Report1
         private void FormLoad_FormClosing(object sender, FormClosingEventArgs e)
         {
             this.button1.Text = "Download";
+            this.ControlBox = true;
             this.Cursor = Cursors.Default;
         }
     }

@@ -56,7 +56,7 @@ namespace Report1
                 button2.Visible = false;
                 button1.Location = button2.Location;
             }
-            Button def = (defaultButton == 2 && button2.Visible) ? button2 : button1;
+            Button def = (defaultButton == 2 && btn != MessageBtn.MsgBtn_Ok) ? button2 : button1;
             AcceptButton = def;
             ActiveControl = def;
         }

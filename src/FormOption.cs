@@ -55,8 +55,8 @@ namespace Report1
         }
 
         /// <summary>
-        /// Compares every value with the main form's, raising its flags (the clock hours are the
-        /// last seven), then writes the row.
+        /// Compares every value with the main form's, raising its flags (items 10 to 16 are the
+        /// clock hours), then writes the row.
         /// </summary>
         private void btnOK_Click(object sender, EventArgs e)
         {

@@ -15,7 +15,8 @@ namespace Report1
     public class FormUserList : Form
     {
         private Form1 mainForm;
-        private ListView lstUsers;
+        private DataTable users;
+        private ListBox lstUsers;
         private TextBox txtName;
         private ComboBox cmbSex;
         private NumericUpDown numAge;
@@ -63,7 +64,7 @@ namespace Report1
         }
 
         /// <summary>
-        /// Each item holds its dtUserInfo row in Tag; the item of selectID is selected.
+        /// Item i of the list is row i of users; the item of selectID is selected.
         /// </summary>
         private void LoadUsers(string selectID)
         {
@@ -71,20 +72,19 @@ namespace Report1
             lstUsers.Items.Clear();
             if (ds.Tables.Count == 0)
                 return;
-            foreach (DataRow r in ds.Tables[0].Rows)
+            users = ds.Tables[0];
+            foreach (DataRow r in users.Rows)
             {
-                ListViewItem it = lstUsers.Items.Add(r["UserName"].ToString());
-                it.SubItems.Add(r["UserID"].ToString());
-                it.SubItems.Add(r["Active"].ToString() == "Yes" ? "Yes" : "");
-                it.Tag = r;
-                it.Selected = r["UserID"].ToString() == selectID;
+                lstUsers.Items.Add(r["UserName"] + "   (" + r["UserID"] + ")" + (r["Active"].ToString() == "Yes" ? "   current" : ""));
+                if (r["UserID"].ToString() == selectID)
+                    lstUsers.SelectedIndex = lstUsers.Items.Count - 1;
             }
             ShowSelected();
         }
 
         private DataRow Selected()
         {
-            return lstUsers.SelectedItems.Count > 0 ? (DataRow)lstUsers.SelectedItems[0].Tag : null;
+            return lstUsers.SelectedIndex < 0 ? null : users.Rows[lstUsers.SelectedIndex];
         }
 
         private void ShowSelected()
@@ -236,7 +236,7 @@ namespace Report1
 
         private void InitializeComponent()
         {
-            lstUsers = new ListView();
+            lstUsers = new ListBox();
             picPhoto = new PictureBox();
             btnAdd = new Button();
             btnSave = new Button();
@@ -245,16 +245,9 @@ namespace Report1
             btnPhoto = new Button();
             btnClose = new Button();
             SuspendLayout();
-            lstUsers.Columns.Add("Name", 130);
-            lstUsers.Columns.Add("ID", 100);
-            lstUsers.Columns.Add("Current", 60);
-            lstUsers.FullRowSelect = true;
-            lstUsers.HideSelection = false;
             lstUsers.Location = new Point(12, 12);
-            lstUsers.MultiSelect = false;
             lstUsers.Name = "lstUsers";
             lstUsers.Size = new Size(306, 266);
-            lstUsers.View = View.Details;
             lstUsers.SelectedIndexChanged += new EventHandler(lstUsers_SelectedIndexChanged);
             Controls.Add(lstUsers);
             txtName = Put(new TextBox(), "Name", 12);

@@ -784,12 +784,12 @@ namespace Report1
             for (int i = 0; i < 7; ++i)
             {
                 sql = "";
-                sql = "select uRealDateTime, (avg(" + sField + "))as AvgValue from dtRawData where uUserid ='" + EscapeSql(m_CurrentUserID) + "' and";
+                sql = "select uRealDate as uRealDateTime, (avg(" + sField + "))as AvgValue from dtRawData where uUserid ='" + EscapeSql(m_CurrentUserID) + "' and";
                 sql += " (uRealDateTime >=#" + dtStart.ToString(sDateTimeFormatString) + "# and uRealDateTime <#";
                 // The query reaches NumOfDays + 1 days ahead. Rows past the window are dropped by
                 // the Contains check below.
                 sql += dtStart.AddDays(NumOfDays + 1).ToString(sDateTimeFormatString) + "#)";
-                sql += " and cIsUsed =true and cTrack ='" + sTrack1[i] + "' group by uRealDateTime";
+                sql += " and cIsUsed =true and cTrack ='" + sTrack1[i] + "' group by uRealDate";
                 ds = dq2.getDataSet("s1", sql);
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
@@ -798,8 +798,7 @@ namespace Report1
                         DateTime dtTmp;
                         double dbTmp;
                         DateTime.TryParse(ds.Tables[0].Rows[j]["uRealDateTime"].ToString(), out dtTmp);
-                        // Keys are midnight dates, so rows are matched by day only. Several rows
-                        // on one day overwrite each other, and the last one read wins.
+                        // Keys are midnight dates; the query gives one average a day.
                         dtTmp = dtTmp.Date;
                         if (hts[i].Contains(dtTmp))
                         {

@@ -356,9 +356,9 @@ namespace Report1
                 return false;
             if ((m_Infos[m_RecordIndex].Day < 1) || (m_Infos[m_RecordIndex].Day > 31))
                 return false;
-            // Hour is unsigned, so only values above 24 reach this block. An hour of exactly 24
-            // passes the check.
-            if ((m_Infos[m_RecordIndex].Hour < 0) || (m_Infos[m_RecordIndex].Hour > 24))
+            // Hour is unsigned, so only values above 23 reach this block; an hour of 24 is
+            // rejected too.
+            if ((m_Infos[m_RecordIndex].Hour < 0) || (m_Infos[m_RecordIndex].Hour > 23))
             {
                 if (m_Infos[m_RecordIndex].Hour == 24)
                 {

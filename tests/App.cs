@@ -139,7 +139,10 @@ namespace Report1.Tests
                         if (f.GetType() == answers.Peek().Key && f.Visible && f != answered)
                         {
                             answered = f;
-                            answers.Dequeue().Value(f);
+                            // Run after this tick: Mono fires no timer tick inside another, so a
+                            // dialog that the answer opens could not be answered in turn.
+                            Action<Form> answer = answers.Dequeue().Value;
+                            f.BeginInvoke((MethodInvoker)(() => answer(f)));
                             return;
                         }
                     }

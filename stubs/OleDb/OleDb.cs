@@ -47,7 +47,8 @@ namespace System.Data.OleDb
                 c.Open();
                 if (create)
                 {
-                    new SqliteCommand(File.ReadAllText(Path.ChangeExtension(file, ".sql")), c).ExecuteNonQuery();
+                    using (SqliteCommand cmd = new SqliteCommand(File.ReadAllText(Path.ChangeExtension(file, ".sql")), c))
+                        cmd.ExecuteNonQuery();
                 }
             }
             catch (SqliteException e)
@@ -104,7 +105,7 @@ namespace System.Data.OleDb
         {
             try
             {
-                return new OleDbDataReader(Make().ExecuteReader());
+                return new OleDbDataReader(Make());
             }
             catch (SqliteException e)
             {
@@ -116,7 +117,8 @@ namespace System.Data.OleDb
         {
             try
             {
-                return Make().ExecuteNonQuery();
+                using (SqliteCommand cmd = Make())
+                    return cmd.ExecuteNonQuery();
             }
             catch (SqliteException e)
             {
@@ -125,13 +127,16 @@ namespace System.Data.OleDb
         }
     }
 
+    // Its SQLite command is disposed with it, so no statement is left to the finalizer.
     public class OleDbDataReader : DbDataReader
     {
+        private SqliteCommand cmd;
         private SqliteDataReader r;
 
-        internal OleDbDataReader(SqliteDataReader reader)
+        internal OleDbDataReader(SqliteCommand command)
         {
-            r = reader;
+            cmd = command;
+            r = command.ExecuteReader();
         }
 
         public override int Depth => r.Depth;
@@ -141,7 +146,12 @@ namespace System.Data.OleDb
         public override int RecordsAffected => r.RecordsAffected;
         public override object this[int i] => r[i];
         public override object this[string name] => r[name];
-        public override void Close() => r.Close();
+        public override void Close()
+        {
+            r.Close();
+            cmd.Dispose();
+        }
+
         public override bool GetBoolean(int i) => r.GetBoolean(i);
         public override byte GetByte(int i) => r.GetByte(i);
         public override long GetBytes(int i, long o, byte[] b, int bo, int n) => r.GetBytes(i, o, b, bo, n);

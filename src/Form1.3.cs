@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
@@ -369,9 +370,11 @@ namespace Report1
             {
                 formload.StartCopyData();
                 // RunWorkerAsync throws while the worker is still busy, so a previous insert has
-                // to finish first.
+                // to finish first. Its completion comes through the message loop, which is kept
+                // running while waiting.
                 while (backWorkInsertData.IsBusy)
                 {
+                    Application.DoEvents();
                     Thread.Sleep(500);
                 }
                 backWorkInsertData.RunWorkerAsync();
@@ -417,7 +420,7 @@ namespace Report1
 
         private void backWorkInsertData_DoWork(object sender, DoWorkEventArgs e)
         {
-            EnDnAllReportBtn(false);
+            Invoke((MethodInvoker)delegate { EnDnAllReportBtn(false); });
             dataQuery dataQuery = new dataQuery();
             string sql = "";
             e.Result = false;
@@ -464,7 +467,7 @@ namespace Report1
                          + dt.DayOfWeek.ToString() + "', '"
                          + dt.ToShortTimeString() + "','" 
                          + GetTrack(dt.Hour) + "', 'Glucose', "
-                         + m_Infos[i].Value.ToString() + "," + cMmolValue.ToString( "0.00")+ ", '"
+                         + m_Infos[i].Value.ToString() + "," + cMmolValue.ToString("0.00", CultureInfo.InvariantCulture)+ ", '"
                          + meal +"','"
                          + EscapeSqlText(m_Infos[i].Other) + "')";
                     list_sql.Add(sql);
@@ -517,7 +520,7 @@ namespace Report1
                 {
                     sql = "update dtUserInfo set DateIntervalFrom = #" + dtFrom.ToString(sDateTimeFormatString) + "#, DateIntervalTo = #" + dtTo.ToString(sDateTimeFormatString) + "# where UserID = '" + EscapeSqlText(m_CurrentUserID) + "'";
                     dataQuery.updateSQL(sql);
-                    lbDateInterval.Text = dtFrom.ToShortDateString() + "     --------     " + dtTo.ToShortDateString();
+                    Invoke((MethodInvoker)delegate { lbDateInterval.Text = dtFrom.ToShortDateString() + "     --------     " + dtTo.ToShortDateString(); });
                 }
                 // Every cached view is marked dirty because the data behind all charts has
                 // changed.
@@ -655,7 +658,8 @@ namespace Report1
                 Thread.Sleep(500);
                 if (serialPort1.IsOpen)
                 {
-                    System.Diagnostics.TextWriterTraceListener tw = new System.Diagnostics.TextWriterTraceListener(System.Console.Out);
+                    System.Diagnostics.TextWriterTraceListener tw = new System.Diagnostics.TextWriterTraceListener(System.Console.Out, "Report1");
+                    System.Diagnostics.Debug.Listeners.Remove("Report1");
                     System.Diagnostics.Debug.Listeners.Add(tw);
                     System.Diagnostics.Debug.AutoFlush = true;
 
@@ -995,10 +999,10 @@ namespace Report1
                                 // Moving to DOWN_COMPLETE starts the database insert only if every
                                 // record was read.
                                 formload.StartCopyData();
-                                while (backWorkInsertData.IsBusy)
-                                {
-                                    Thread.Sleep(500);
-                                }
+                                // A previous insert still running is waited for by the next ticks,
+                                // since its completion needs this thread.
+                                if (backWorkInsertData.IsBusy)
+                                    break;
                                 backWorkInsertData.RunWorkerAsync();
                             }
                             m_ErrorCount = 0;

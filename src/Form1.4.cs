@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections;
 using System.Data;
 using System.Drawing;
@@ -24,77 +25,81 @@ namespace Report1
         {
             SerialPort sp = (SerialPort)sender;
             int wCount;
-            // Holds 101 bytes. A single event that brings more than 101 bytes throws from Read,
-            // and the mutex is then left held.
+            // Holds 101 bytes; more bytes than that stay in the port for the next event.
             byte[] byNewBuf = new byte[101];
             int nNeedCount = 0;
             string str;
 
-            // Every return path below must release m_Mutex, or the next event blocks forever.
+            // m_Mutex is released in the finally block on every path, an exception included, or
+            // the next event would block forever.
             m_Mutex.WaitOne();
-
-            wCount = sp.BytesToRead;
-            sp.Read(byNewBuf, 0, wCount);
-
-            if (wCount == 0)
+            try
             {
-                Debug_Print("serialPort1_DataReceived: wCount == 0\n");
-                m_Mutex.ReleaseMutex();
+                wCount = Math.Min(sp.BytesToRead, byNewBuf.Length);
+                sp.Read(byNewBuf, 0, wCount);
 
-                return;
-            }
-
-            str = string.Format("serialPort1_DataReceived:, count = {0:d}\n", wCount);
-            Debug_Print(str);
-
-            // Expected reply length for each state. Single acks are 1 byte, count replies are 2
-            // bytes (value plus 06h), and type/record frames are 6 bytes (five data bytes plus
-            // 06h).
-            switch (m_nStatus)
-            {
-                case COMMSTATUS.WAIT_06H:
-                case COMMSTATUS.WAIT_3206H:
-                    nNeedCount = 1;
-                    break;
-                case COMMSTATUS.WAIT_05EDH:
-                case COMMSTATUS.WAIT_05E6H:
-                case COMMSTATUS.WAIT_05E7H:
-                    nNeedCount = 2;
-                    break;
-                case COMMSTATUS.WAIT_0604H:
-                case COMMSTATUS.START_DOWN:
-                    nNeedCount = 6;
-                    break;
-                default:
-                    nNeedCount = 1;
-                    break;
-            }
-
-            // Bytes that would fill or overflow m_ReadTempBuf are dropped without being stored,
-            // and the count is not reset.
-            if (m_ReadTempBufCount + wCount < m_ReadTempBuf.Length)
-            {
-                Array.Copy(byNewBuf, 0, m_ReadTempBuf, m_ReadTempBufCount, wCount);
-                m_ReadTempBufCount += wCount;
-
-                // A frame is parsed only on an exact length match. If a reply overshoots, for
-                // example 4 bytes while 2 are expected, the count never equals nNeedCount and
-                // every later frame is ignored until the count is reset elsewhere.
-                if (m_ReadTempBufCount == nNeedCount)
+                if (wCount == 0)
                 {
-                    AnalyzeRec();
-                    // Clearing the count after parsing lets the next reply start at index 0.
-                    m_ReadTempBufCount = 0;
+                    Debug_Print("serialPort1_DataReceived: wCount == 0\n");
+
+                    return;
+                }
+
+                str = string.Format("serialPort1_DataReceived:, count = {0:d}\n", wCount);
+                Debug_Print(str);
+
+                // Expected reply length for each state. Single acks are 1 byte, count replies are 2
+                // bytes (value plus 06h), and type/record frames are 6 bytes (five data bytes plus
+                // 06h).
+                switch (m_nStatus)
+                {
+                    case COMMSTATUS.WAIT_06H:
+                    case COMMSTATUS.WAIT_3206H:
+                        nNeedCount = 1;
+                        break;
+                    case COMMSTATUS.WAIT_05EDH:
+                    case COMMSTATUS.WAIT_05E6H:
+                    case COMMSTATUS.WAIT_05E7H:
+                        nNeedCount = 2;
+                        break;
+                    case COMMSTATUS.WAIT_0604H:
+                    case COMMSTATUS.START_DOWN:
+                        nNeedCount = 6;
+                        break;
+                    default:
+                        nNeedCount = 1;
+                        break;
+                }
+
+                // Bytes that would fill or overflow m_ReadTempBuf are dropped without being stored,
+                // and the count is not reset.
+                if (m_ReadTempBufCount + wCount < m_ReadTempBuf.Length)
+                {
+                    Array.Copy(byNewBuf, 0, m_ReadTempBuf, m_ReadTempBufCount, wCount);
+                    m_ReadTempBufCount += wCount;
+
+                    // A frame is parsed only on an exact length match. If a reply overshoots, for
+                    // example 4 bytes while 2 are expected, the count never equals nNeedCount and
+                    // every later frame is ignored until the count is reset elsewhere.
+                    if (m_ReadTempBufCount == nNeedCount)
+                    {
+                        AnalyzeRec();
+                        // Clearing the count after parsing lets the next reply start at index 0.
+                        m_ReadTempBufCount = 0;
+                    }
                 }
             }
-
-            m_Mutex.ReleaseMutex();
+            finally
+            {
+                m_Mutex.ReleaseMutex();
+            }
         }
 
         /// <summary>
         /// Parses one complete reply and advances the download state machine. The trailing byte
         /// must be 06h in every accepted frame. Frames of the right length that fit no state are
-        /// ignored.
+        /// ignored. It runs on the serial port's thread, so what it shows is handed to the form's
+        /// own thread with BeginInvoke.
         /// </summary>
         private void AnalyzeRec()
         {
@@ -124,8 +129,11 @@ namespace Report1
                     // meter in a state that needs a fresh download request.
                     EndErase();
                     m_bReadyForLoad = false;
-                    FormMsg formmsg = new FormMsg("Notice", "Erase record completed.");
-                    formmsg.ShowDialog();
+                    BeginInvoke((MethodInvoker)delegate
+                    {
+                        FormMsg formmsg = new FormMsg("Notice", "Erase record completed.");
+                        formmsg.ShowDialog();
+                    });
                 }
             }
 
@@ -160,9 +168,12 @@ namespace Report1
                         formload.label2_set(m_maxRecord - 1);
                         formload.label3_set(m_RecordIndex);
 
-                        DeviceLogo.Visible = true;
-                        DeviceLogo.Image = imageDevices.Images[GetMeterTypePhotoIndex()];
-                        DeviceLogo.ToolTipText = "[" + GetMeterTypeName() + "] Connected";
+                        BeginInvoke((MethodInvoker)delegate
+                        {
+                            DeviceLogo.Visible = true;
+                            DeviceLogo.Image = imageDevices.Images[GetMeterTypePhotoIndex()];
+                            DeviceLogo.ToolTipText = "[" + GetMeterTypeName() + "] Connected";
+                        });
 
                         // 999 serves as the "no previous record" marker for m_PreRecIndex.
                         m_PreRecIndex = 999;
@@ -182,9 +193,12 @@ namespace Report1
                             nMaxErrorCount = 6;
 
                             str = "Connect with Device OK!";
-                            FormMsg formmsg = new FormMsg("Information", str);
-                            if (formmsg.ShowDialog() == DialogResult.OK)
-                                m_bReadyForLoad = true;
+                            BeginInvoke((MethodInvoker)delegate
+                            {
+                                FormMsg formmsg = new FormMsg("Information", str);
+                                if (formmsg.ShowDialog() == DialogResult.OK)
+                                    m_bReadyForLoad = true;
+                            });
                         }
                         Debug_Print("Read: Current-> WAIT_05EDH,  Next->NEED_DOWN\n");
                     }
@@ -215,8 +229,11 @@ namespace Report1
                     else if (m_bReadAllRecord == true)
                     {
                         m_maxRecord = m_RecordThreshold;
-                        FormMsg msgInfo = new FormMsg("Information", "DEBUG MODE: No records in Meter,DONWLOAD ALL EEPROM DATA 300");
-                        msgInfo.ShowDialog();
+                        BeginInvoke((MethodInvoker)delegate
+                        {
+                            FormMsg msgInfo = new FormMsg("Information", "DEBUG MODE: No records in Meter,DONWLOAD ALL EEPROM DATA 300");
+                            msgInfo.ShowDialog();
+                        });
                     }
 
 
@@ -226,9 +243,12 @@ namespace Report1
                     formload.label2_set(m_maxRecord - 1);
                     formload.label3_set(m_RecordIndex);
 
-                    DeviceLogo.Visible = true;
-                    DeviceLogo.Image = imageDevices.Images[GetMeterTypePhotoIndex()];
-                    DeviceLogo.ToolTipText = "[" + GetMeterTypeName() + "] Connected";
+                    BeginInvoke((MethodInvoker)delegate
+                    {
+                        DeviceLogo.Visible = true;
+                        DeviceLogo.Image = imageDevices.Images[GetMeterTypePhotoIndex()];
+                        DeviceLogo.ToolTipText = "[" + GetMeterTypeName() + "] Connected";
+                    });
 
                     m_PreRecIndex = 999;
 
@@ -255,9 +275,12 @@ namespace Report1
                         nMaxErrorCount = 6;
 
                         str = "Connect with Device OK!";
-                        FormMsg formmsg = new FormMsg("Information", str);
-                        if (formmsg.ShowDialog() == DialogResult.OK)
-                            m_bReadyForLoad = true;
+                        BeginInvoke((MethodInvoker)delegate
+                        {
+                            FormMsg formmsg = new FormMsg("Information", str);
+                            if (formmsg.ShowDialog() == DialogResult.OK)
+                                m_bReadyForLoad = true;
+                        });
                     }
                 }
             }
@@ -730,22 +753,22 @@ namespace Report1
 
             sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
-            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Maximum', " + nMax[0].ToString(sStep) + "," + nMax[1].ToString(sStep) + "," + nMax[2].ToString(sStep) + "," + nMax[3].ToString(sStep) + "," + nMax[4].ToString(sStep) + "," + nMax[5].ToString(sStep) + "," + nMax[6].ToString(sStep) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
+            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Maximum', " + nMax[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
             sql = "";
             sql = "insert into dtSumStatistics (uUserid, TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
-            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Minimum', " + nMin[0].ToString(sStep) + "," + nMin[1].ToString(sStep) + "," + nMin[2].ToString(sStep) + "," + nMin[3].ToString(sStep) + "," + nMin[4].ToString(sStep) + "," + nMin[5].ToString(sStep) + "," + nMin[6].ToString(sStep) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
+            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Minimum', " + nMin[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
             sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
-            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Average', " + Avg[0].ToString(sStep) + "," + Avg[1].ToString(sStep) + "," + Avg[2].ToString(sStep) + "," + Avg[3].ToString(sStep) + "," + Avg[4].ToString(sStep) + "," + Avg[5].ToString(sStep) + "," + Avg[6].ToString(sStep) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
+            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Average', " + Avg[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
             sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
-            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Standard Dev', " + Std[0].ToString(sStep) + "," + Std[1].ToString(sStep) + "," + Std[2].ToString(sStep) + "," + Std[3].ToString(sStep) + "," + Std[4].ToString(sStep) + "," + Std[5].ToString(sStep) + "," + Std[6].ToString(sStep) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
+            sql += "values('" + EscapeSql(m_CurrentUserID) + "','Standard Dev', " + Std[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
             // The group order must match the column order TypePrebr..TypeBedti in the insert
@@ -821,8 +844,8 @@ namespace Report1
                 for (int i = 0; i < NumOfDays; i++)
                 {
                     cmd.CommandText = "insert into dtSumRaw (uUserid, uRealDateTime,TypeDate, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti)";
-                    cmd.CommandText += "values('" + EscapeSql(m_CurrentUserID) + "',#" + dtStart.AddDays(i).ToString(sDateTimeFormatString) + "#, '" + dtStart.AddDays(i).ToShortDateString() + "'," + ((double)hts[0][dtStart.AddDays(i)]).ToString(sStep) + "," + ((double)hts[1][dtStart.AddDays(i)]).ToString(sStep);
-                    cmd.CommandText += "," + ((double)hts[2][dtStart.AddDays(i)]).ToString(sStep) + "," + ((double)hts[3][dtStart.AddDays(i)]).ToString(sStep) + "," + ((double)hts[4][dtStart.AddDays(i)]).ToString(sStep) + "," + ((double)hts[5][dtStart.AddDays(i)]).ToString(sStep) + "," + ((double)hts[6][dtStart.AddDays(i)]).ToString(sStep) + ")";
+                    cmd.CommandText += "values('" + EscapeSql(m_CurrentUserID) + "',#" + dtStart.AddDays(i).ToString(sDateTimeFormatString) + "#, '" + dtStart.AddDays(i).ToShortDateString() + "'," + ((double)hts[0][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + "," + ((double)hts[1][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture);
+                    cmd.CommandText += "," + ((double)hts[2][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + "," + ((double)hts[3][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + "," + ((double)hts[4][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + "," + ((double)hts[5][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + "," + ((double)hts[6][dtStart.AddDays(i)]).ToString(sStep, CultureInfo.InvariantCulture) + ")";
                     cmd.ExecuteNonQuery();
                 }
                 con.Close();
@@ -830,6 +853,8 @@ namespace Report1
             catch (OleDbException e)
             {
                 string msge = e.Message.ToString();
+                // The view stays dirty, so that it is built again.
+                return;
             }
             finally
             {
@@ -874,8 +899,8 @@ namespace Report1
                 recordCount = ds.Tables[0].Rows.Count;
             recordCount = (recordCount / 15);
 
-            sSumDailyMin = TarPreMin.ToString("0.00");
-            sSumDailyMax = TarPostMax.ToString("0.00");
+            sSumDailyMin = TarPreMin.ToString("0.00", CultureInfo.InvariantCulture);
+            sSumDailyMax = TarPostMax.ToString("0.00", CultureInfo.InvariantCulture);
             sSumDailyXinterval = recordCount.ToString();
             sSumDailyYinterval = sStep;
             sSumDailyValueField = sField;
@@ -1048,7 +1073,7 @@ namespace Report1
                 string nAvg = dq.getOneRecord("s1", sql);
                 if (nAvg == "")
                     nAvg = "0";
-                sql = "insert into dtHourly(uUserid,TypeTime, TypeValue,TypeMin,TypeMax,TypeUnit)values('" + EscapeSql(m_CurrentUserID) + "',#" + dtTmp.ToString(sDateTimeFormatString) + "#," + nAvg + "," + TarPreMin.ToString("0.00") + "," + TarPostMax.ToString("0.00") + ",'Glucose(" + EscapeSql(Unit) + ")')";
+                sql = "insert into dtHourly(uUserid,TypeTime, TypeValue,TypeMin,TypeMax,TypeUnit)values('" + EscapeSql(m_CurrentUserID) + "',#" + dtTmp.ToString(sDateTimeFormatString) + "#," + Convert.ToDouble(nAvg).ToString(CultureInfo.InvariantCulture) + "," + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) + "," + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture) + ",'Glucose(" + EscapeSql(Unit) + ")')";
                 dq.InsertRecord(sql);
             }
 

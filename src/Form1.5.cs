@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Collections;
 using System.ComponentModel;
@@ -62,8 +63,8 @@ namespace Report1
 
             // The Y range spans from the pre-meal minimum to the post-meal maximum, so both target
             // bands fit on one axis.
-            sDailyMin = TarPreMin.ToString("0.00");
-            sDailyMax = TarPostMax.ToString("0.00");
+            sDailyMin = TarPreMin.ToString("0.00", CultureInfo.InvariantCulture);
+            sDailyMax = TarPostMax.ToString("0.00", CultureInfo.InvariantCulture);
 
             sDailyXinterval = recCntOfOneDay.ToString();
             sDailyYinterval = strDailyYinterval;
@@ -189,7 +190,7 @@ namespace Report1
             // it goes into the SQL text.
             Double.TryParse(s, out fV);
 
-            s = fV.ToString("0.00");
+            s = fV.ToString("0.00", CultureInfo.InvariantCulture);
 
             sql = "insert into " + strTableName + "("
                 + "uUserid,"
@@ -198,7 +199,7 @@ namespace Report1
                 + "values('"
                 + m_CurrentUserID + "','"
                 + "Avg" + "','" + sX + "', " + s + ", "
-                + TarPreMin.ToString("0.00") + "," + TarPostMax.ToString("0.00")
+                + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) + "," + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture)
                 + ",'Glucose(" + Unit + ")', '" + sColor + "', " + sInv + ")";
 
             dq1.InsertRecord(sql);
@@ -223,14 +224,14 @@ namespace Report1
             Double fV = 0;
             Double.TryParse(s, out fV);
 
-            s = fV.ToString("0.00");
+            s = fV.ToString("0.00", CultureInfo.InvariantCulture);
 
             sql = "insert into dtAverage(uUserid,"
                 + "Type, TypeName, TypeValue, TypeMin, "
                 + "TypeMax, TypeUnit, TypeColor, TypeInterval)" + "values('"
                 + m_CurrentUserID + "','"
                 + "WeekAvg" + "','" + sX.Substring(0, 3).ToUpper() + "', " + s + ", "
-                + TarPreMin.ToString("0.00") + "," + TarPostMax.ToString("0.00")
+                + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) + "," + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture)
                 + ",'Glucose(" + Unit + ")', '" + sColor + "', " + sInv + ")";
 
             dq1.InsertRecord(sql);
@@ -311,7 +312,7 @@ namespace Report1
             int.TryParse(s, out nTotalCnt);
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " < " + TarPreMin.ToString("0.00") 
+                + " and " + sField + " < " + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and cTrack = '" + sParameter1 + "'";
             s = dq1.getOneRecord("s1", sql);
 
@@ -329,15 +330,15 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0") + ", 'Blue')";
+                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
 
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " >= " + TarPreMin.ToString("0.00") 
-                + " and " + sField + " <= " + TarPreMax.ToString("0.00")
+                + " and " + sField + " >= " + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) 
+                + " and " + sField + " <= " + TarPreMax.ToString("0.00", CultureInfo.InvariantCulture)
                 + " and cTrack = '" + sParameter1 + "'";
 
             s = dq1.getOneRecord("s1", sql);
@@ -354,14 +355,14 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0") + ", 'LawnGreen')";
+                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
 
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " > " + TarPreMax.ToString("0.00") 
+                + " and " + sField + " > " + TarPreMax.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and cTrack = '" + sParameter1 + "'";
 
             s = dq1.getOneRecord("s1", sql);
@@ -376,7 +377,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0") + ", 'Red')";
+                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -406,7 +407,7 @@ namespace Report1
 
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " < " + TarPostMin.ToString("0.00") 
+                + " and " + sField + " < " + TarPostMin.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and cTrack = '" + sParameter1 + "'";
             s = dq1.getOneRecord("s1", sql);
 
@@ -420,15 +421,15 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0") + ", 'Blue')";
+                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
 
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " >= " + TarPostMin.ToString("0.00") 
-                + " and " + sField + " <= " + TarPostMax.ToString("0.00")
+                + " and " + sField + " >= " + TarPostMin.ToString("0.00", CultureInfo.InvariantCulture) 
+                + " and " + sField + " <= " + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture)
                 + " and cTrack = '" + sParameter1 + "'";
 
             s = dq1.getOneRecord("s1", sql);
@@ -443,14 +444,14 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0") + ", 'LawnGreen')";
+                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
 
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and " + sField + " > " + TarPostMax.ToString("0.00") 
+                + " and " + sField + " > " + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and cTrack = '" + sParameter1 + "'";
 
             s = dq1.getOneRecord("s1", sql);
@@ -465,7 +466,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0") + ", 'Red')";
+                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -493,7 +494,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Below', " + fBelow.ToString("0.0") + ", 'Blue')";
+                    + "','Total', 'Below', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
@@ -504,7 +505,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Within', " + fBelow.ToString("0.0") + ", 'LawnGreen')";
+                    + "','Total', 'Within', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
@@ -515,7 +516,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Above', " + fBelow.ToString("0.0") + ", 'Red')";
+                    + "','Total', 'Above', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -761,7 +762,13 @@ namespace Report1
                         ms.Write(bytArray, 0, bytArray.Length);
                         ms.Position = 0;
 
-                        picUser.Image = new Bitmap(ms);
+                        // The shown photo is a copy, since a Bitmap needs its stream for as long
+                        // as it lives; the photo it replaces is released.
+                        Image old = picUser.Image;
+                        using (Bitmap photo = new Bitmap(ms))
+                            picUser.Image = new Bitmap(photo);
+                        if (old != m_Oem_ImageLogo && old != null)
+                            old.Dispose();
 
                         ms.Close();
                     }

@@ -1,5 +1,6 @@
 using Report1.DataClass;
 using System;
+using System.Globalization;
 using System.Collections.Concurrent;
 using System.Data.OleDb;
 using System.Windows.Forms;
@@ -14,16 +15,16 @@ namespace Report1 {
                 string newUserID;
                 // Generate new random UserID
                 var now = DateTime.Now;
-                // Prefix is two-digit year, month, day and hour; each loop pass below appends a
-                // four-digit suffix.
-                newUserID = $"{now.Year:0000}".Substring(2) + $"{now.Month:00}" + $"{now.Day:00}" + $"{now.Hour:00}";
+                // Prefix is two-digit year, month, day and hour; each loop pass below puts a new
+                // four-digit suffix after it.
+                string prefix = $"{now.Year:0000}".Substring(2) + $"{now.Month:00}" + $"{now.Day:00}" + $"{now.Hour:00}";
                 do {
                     var sfx = r.Next(9999);
-                    newUserID += $"{sfx:0000}";
+                    newUserID = prefix + $"{sfx:0000}";
                 } while (IsDuplicateUserID(newUserID));
 
                 string newGender = "Male", newInsulin = "No";
-                DateTime startFrom = new DateTime(2005, 1, 1), endTo = new DateTime(2005, 12, 31), today = new DateTime(2005, DateTime.Today.Month, DateTime.Today.Day);
+                DateTime startFrom = new DateTime(2005, 1, 1), endTo = new DateTime(2005, 12, 31), today = new DateTime(2005, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(2005, DateTime.Today.Month)));
                 string userInfoQuery = @"insert into dtUserInfo (UserID, UserName, UserSex," +
                     $"UserAge, UserAddress,UserTelephone, DateIntervalFrom, DateIntervalTo, StartDate, NumberofDays, Unit, TargetUnder, TargetPremealMin, TargetPremealMax, TargetPostmealMin," +
                     "TargetPostmealMax, ClockPrebr, ClockPostbr,ClockPrelu,ClockPostlu,ClockPredi,ClockPostdi,ClockBedti,Active,DirtyValue, PortNumber)" +
@@ -55,7 +56,7 @@ namespace Report1 {
                             $"cTrack, cType, cValue, cMmolValue, cEvent)values('{newUnique}','{randGuid.ToString()}',{52}," +
                             $"#{testTime.ToString(sDateTimeFormatString2)}#,#{testTime.ToString(sDateTimeFormatString)}#,'{newUserID}'," +
                             $"{j.ToString()}, true, '{testTime.ToShortDateString()}', '{testTime.DayOfWeek.ToString()}', " +
-                            $"'{testTime.ToShortTimeString()}','{GetTrack(testTime.Hour)}', 'Glucose', {temp.ToString()},{mmol.ToString("0.00")}, '{strNote}')";
+                            $"'{testTime.ToShortTimeString()}','{GetTrack(testTime.Hour)}', 'Glucose', {temp.ToString()},{mmol.ToString("0.00", CultureInfo.InvariantCulture)}, '{strNote}')";
                         comm.CommandText = rawDataQuery;
                         comm.ExecuteNonQuery();
                     }

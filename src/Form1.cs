@@ -69,9 +69,9 @@ namespace Report1
         const string sBedTi = "BedTi";
         /// <summary>
         /// Unpadded fields, matching the form Jet accepts inside # literals. The second form has
-        /// the date only.
+        /// the date only. The colons are quoted so that no culture's time separator replaces them.
         /// </summary>
-        const string sDateTimeFormatString = "yyyy-M-d H:m:s";
+        const string sDateTimeFormatString = "yyyy-M-d H':'m':'s";
         const string sDateTimeFormatString2 = "yyyy-M-d";
         public string sDailyMin, sDailyMax, sDailyXinterval, sDailyYinterval, sDailyValueField, sDailyUnit;
         public string sSumDailyMin, sSumDailyMax, sSumDailyXinterval, sSumDailyYinterval, sSumDailyValueField, sSumDailyUnit;

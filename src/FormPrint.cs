@@ -19,7 +19,7 @@ namespace Report1
         public bool IsReportCompleted;
         public Form1 mainForm;
         private const string sBedTi = "BedTi";
-        private const string sDateTimeFormatString = "yyyy-M-d H:m:s";
+        private const string sDateTimeFormatString = "yyyy-M-d H':'m':'s";
         private const string sMsgContent1 = "Report is generating ,please wait for a while to close this window";
         private const string sPostbr = "PostBr";
         private const string sPostdi = "PostDi";

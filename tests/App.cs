@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -175,6 +176,27 @@ namespace Report1.Tests
             foreach (Control child in c.Controls)
                 s += "\n" + AllText(child);
             return s;
+        }
+
+        /// <summary>
+        /// Runs act; a dialog still open after 30 s is closed and fails the test instead of hanging
+        /// the run.
+        /// </summary>
+        public static void Guarded(Action act)
+        {
+            bool late = false;
+            using (System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 30000 })
+            {
+                t.Tick += delegate
+                {
+                    late = true;
+                    foreach (Form f in new List<Form>(Application.OpenForms.Cast<Form>().Where(f => f.Modal).Reverse()))
+                        f.Close();
+                };
+                t.Start();
+                act();
+            }
+            Assert.False(late, "a dialog was left open");
         }
 
         /// <summary>

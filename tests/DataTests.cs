@@ -1,7 +1,10 @@
 using System;
 using System.ComponentModel;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -58,6 +61,23 @@ namespace Report1.Tests
             grid.CurrentCell.Value = "O'Neil's note";
             Assert.Equal("5", App.One("select group_concat(cId) from dtRawData where cOther <> ''"));
             Assert.Equal("O'Neil's note", App.One("select cOther from dtRawData where cId = 5"));
+
+            // Where the time separator is a dot, the grid still shows the interval, with no error.
+            List<string> errors = new List<string>();
+            App.AnswerMsg(DialogResult.OK, errors);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+            try
+            {
+                App.Call(form, "LoadGrid");
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Application.DoEvents();
+            Assert.Empty(errors);
+            Assert.Equal(new[] { 2, 3, 5 }, CIds(grid));
             form.Close();
         }
 
@@ -68,10 +88,16 @@ namespace Report1.Tests
             DateTime day = new DateTime(2026, 12, 1);
             App.AddUser("U1", "Alice", true, day, day.AddDays(2), day);
             Form1 form = App.Start();
+            // IDs are the hour's prefix and a suffix below 9999. With the first 500 suffixes taken,
+            // some of the 150 draws almost surely hit one, and another suffix is drawn for it.
+            string prefix = DateTime.Now.ToString("yyMMddHH");
+            for (int i = 0; i < 500; i++)
+                App.Exec("insert into dtUserInfo (UserID, Active) values (?, 'No')", prefix + i.ToString("0000"));
 
             App.Click(form, "menuTestgen_Click");
 
-            Assert.Equal("151", App.One("select count(*) from dtUserInfo"));
+            Assert.Equal("651", App.One("select count(*) from dtUserInfo"));
+            Assert.Equal("150", App.One("select count(distinct uUserid) from dtRawData where length(uUserid) = 12"));
             Assert.Equal("U1", App.One("select group_concat(UserID) from dtUserInfo where Active = 'Yes'"));
             // 150 users * 500 readings = 75000, none for U1.
             Assert.Equal("75000", App.One("select count(*) from dtRawData"));

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Thread = System.Threading.Thread;
 using Xunit;
 
 namespace Report1.Tests
@@ -15,6 +17,7 @@ namespace Report1.Tests
     /// </summary>
     public class MeterTests : IDisposable
     {
+        static readonly System.Reflection.FieldInfo busy = typeof(BackgroundWorker).GetField("_isRunning", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         static readonly string memory = Path.Combine(Path.GetTempPath(), "MeterTests-memory.txt");
         static readonly string ini = Path.Combine(App.Dir, "res", "vercontent.ini");
         Form1 form;
@@ -23,6 +26,8 @@ namespace Report1.Tests
         {
             if (form != null)
                 form.Close();
+            Control.CheckForIllegalCrossThreadCalls = false;
+            CultureInfo.DefaultThreadCurrentCulture = null;
             Environment.SetEnvironmentVariable("METERUSB_MEMORY", null);
             File.Delete(memory);
             File.Delete(ini);
@@ -39,24 +44,14 @@ namespace Report1.Tests
         }
 
         /// <summary>
-        /// Calls a click handler whose dialogs were answered beforehand; a dialog still open after
-        /// 30 s is closed and fails the test instead of hanging the run.
+        /// Calls a click handler whose dialogs were answered beforehand, failing the test on a
+        /// dialog left open.
         /// </summary>
         static void Click(Form1 form, string handler)
         {
-            bool late = false;
-            using (Timer t = new Timer { Interval = 30000 })
-            {
-                t.Tick += delegate
-                {
-                    late = true;
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).Reverse().ToList())
-                        f.Close();
-                };
-                t.Start();
-                App.Click(form, handler);
-            }
-            Assert.False(late, "a dialog was left open");
+            // Windows Forms refuses a control's use from another thread, as on Windows.
+            Control.CheckForIllegalCrossThreadCalls = true;
+            App.Guarded(() => App.Click(form, handler));
         }
 
         /// <summary>Clicks the handler, answering its message boxes with results; gives their texts.</summary>
@@ -114,6 +109,28 @@ namespace Report1.Tests
             Assert.True(App.Get<bool>(form, "m_bReadyForLoad"));
             Assert.Equal(145u, App.Get<uint>(form, "m_uchDeviceType"));
             Assert.Equal(3, App.Get<int>(form, "m_maxRecord"));
+
+            // On the serial link the count reply (high byte 0, then 06h, after a low byte of 5)
+            // comes on the port's own thread; its message is shown on the window's thread.
+            App.Set(form, "m_bReadyForLoad", false);
+            App.Set(form, "m_nStatus", Form1.COMMSTATUS.WAIT_05E7H);
+            App.Set(form, "m_maxRecord", 5);
+            App.Set(form, "m_RecordThreshold", 300);
+            App.Set(form, "m_ReadTempBufCount", 2);
+            App.Get<byte[]>(form, "m_ReadTempBuf")[0] = 0;
+            App.Get<byte[]>(form, "m_ReadTempBuf")[1] = 6;
+            int shownOn = 0;
+            Exception error = null;
+            App.Answer<FormMsg>(f => { shownOn = Thread.CurrentThread.ManagedThreadId; f.DialogResult = DialogResult.OK; });
+            Thread port = new Thread(() => { try { App.Call(form, "AnalyzeRec"); } catch (Exception e) { error = e; } }) { IsBackground = true };
+            Control.CheckForIllegalCrossThreadCalls = true;
+            port.Start();
+            Assert.True(port.Join(10000));
+            Assert.Null(error);
+            App.Pump(() => App.Get<bool>(form, "m_bReadyForLoad"), 20);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, shownOn);
+            Assert.Equal(4, App.Get<int>(form, "m_maxRecord"));
+            Assert.Equal(Form1.COMMSTATUS.NEED_DOWN, App.Get<Form1.COMMSTATUS>(form, "m_nStatus"));
         }
 
         [Fact]
@@ -152,6 +169,54 @@ namespace Report1.Tests
             Assert.Equal(first.Concat(new[] { "5 2026-12-05 07:30 118 6.56 Pre-meal PreBr", "6 2026-12-05 19:10 205 11.39 Post-meal PreDi" }), Stored());
             Assert.Equal(new[] { new DateTime(2026, 12, 1, 4, 15, 0), new DateTime(2026, 12, 6, 19, 10, 0) }, Interval());
             Assert.Equal(6, grid.Rows.Count);
+
+            // Where a comma is the decimal separator, a newer reading is stored all the same:
+            // 250/18 = 13.888 -> 13.89 at 9h PostBr.
+            File.WriteAllText(memory, File.ReadAllText(memory).Replace("2026-12-05 19:10", "2026-12-06 09:00 250 2\n2026-12-05 19:10"));
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            Download(form);
+            CultureInfo.DefaultThreadCurrentCulture = null;
+            Assert.Equal("7 2026-12-06 09:00 250 13.89 Post-meal PostBr", Stored().Last());
+        }
+
+        /// <summary>
+        /// Calls a handler that may have to wait for a running insert; an insert still busy after
+        /// 20 s is let go, and the test fails instead of hanging.
+        /// </summary>
+        static void CallWhileInserting(Form1 form, string handler, params object[] args)
+        {
+            BackgroundWorker insert = App.Get<BackgroundWorker>(form, "backWorkInsertData");
+            bool late = false;
+            using (new System.Threading.Timer(_ => { late = true; busy.SetValue(insert, false); }, null, 20000, System.Threading.Timeout.Infinite))
+                App.Call(form, handler, args);
+            Assert.False(late, "the window waited on the insert");
+        }
+
+        [Fact]
+        public void ADownloadEndingWhileAnInsertRunsWaitsForItWithoutBlockingTheWindow()
+        {
+            StartWithUser();
+            BackgroundWorker insert = App.Get<BackgroundWorker>(form, "backWorkInsertData");
+            int inserts = 0;
+            insert.RunWorkerCompleted += delegate { inserts++; };
+            App.Set(form, "m_maxRecord", 0);
+
+            // The USB download's end starts its insert once the running one has finished.
+            insert.RunWorkerAsync();
+            CallWhileInserting(form, "backWorkRecordBuf_RunWorkerCompleted", form, new RunWorkerCompletedEventArgs(1, null, false));
+            App.Pump(() => inserts == 2 && !insert.IsBusy);
+
+            // The serial timer's tick leaves the download complete until a later tick can start it.
+            App.Set(form, "m_bConnected", true);
+            App.Set(form, "m_nStatus", Form1.COMMSTATUS.DOWN_COMPLETE);
+            insert.RunWorkerAsync();
+            CallWhileInserting(form, "timer1_Tick", form, EventArgs.Empty);
+            Assert.Equal(Form1.COMMSTATUS.DOWN_COMPLETE, App.Get<Form1.COMMSTATUS>(form, "m_nStatus"));
+            App.Pump(() => inserts == 3);
+            App.Click(form, "timer1_Tick");
+            Assert.Equal(Form1.COMMSTATUS.NEED_DOWN, App.Get<Form1.COMMSTATUS>(form, "m_nStatus"));
+            App.Pump(() => inserts == 4);
+            App.Set(form, "m_bConnected", false);
         }
 
         [Fact]

@@ -92,11 +92,11 @@ namespace System.Data.OleDb
         // Puts Jet SQL into SQLite's and binds the parameters, in order, to the ? marks.
         private SqliteCommand Make()
         {
-            string sql = Regex.Replace(CommandText, @"#(\d+-\d+-\d+( \d+:\d+:\d+)?)#", m => DateTime.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture).ToString("\\'yyyy-MM-dd HH:mm:ss\\'"));
+            string sql = Regex.Replace(CommandText, @"#(\d+-\d+-\d+( \d+:\d+:\d+)?)#", m => DateTime.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture).ToString("\\'yyyy-MM-dd HH:mm:ss\\'", CultureInfo.InvariantCulture));
             SqliteCommand cmd = new SqliteCommand(Regex.Replace(sql, @"delete\s+\*\s+from", "delete from", RegexOptions.IgnoreCase), Connection.c);
             foreach (object v in Parameters)
             {
-                cmd.Parameters.Add(new SqliteParameter { Value = v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss") : v });
+                cmd.Parameters.Add(new SqliteParameter { Value = v is DateTime ? ((DateTime)v).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) : v });
             }
             return cmd;
         }

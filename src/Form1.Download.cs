@@ -394,13 +394,6 @@ namespace Report1
             return;
         }
 
-        private static string EscapeSqlText(string value)
-        {
-            // Quotes are doubled because the SQL text is built by string concatenation. A null
-            // value becomes an empty string.
-            return value == null ? "" : value.Replace("'", "''");
-        }
-
         private void GetMaxDateTime()
         {
             // The 1900 default makes every meter record count as new when the user has no stored
@@ -409,7 +402,7 @@ namespace Report1
             dtMaxOfCurUser = new DateTime(1900, 1, 1, 1, 1, 1);
             dataQuery dataQuery = new dataQuery();
             string sql = "";
-            sql = "select MAX(uRealDateTime) from dtRawData where uUserid = '" + EscapeSqlText(m_CurrentUserID) + "'";
+            sql = "select MAX(uRealDateTime) from dtRawData where uUserid = '" + EscapeSql(m_CurrentUserID) + "'";
             DataSet ds = dataQuery.getDataSet("s1", sql);
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count == 1)
             {
@@ -427,7 +420,7 @@ namespace Report1
             // New cID values continue after the user's current row count. For example, 10 stored
             // rows give a first id of 11.
             int id = 1;
-            sql = "select * from dtRawData where uUserid = '" + EscapeSqlText(m_CurrentUserID) + "'";
+            sql = "select * from dtRawData where uUserid = '" + EscapeSql(m_CurrentUserID) + "'";
             DataSet ds = dataQuery.getDataSet("s1", sql);
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
@@ -458,24 +451,24 @@ namespace Report1
                     string sss = m_CurrentUserID + dt.ToString(sDateTimeFormatString) + m_uchDeviceType.ToString() + m_Infos[i].Value.ToString();
 
                     sql = "insert into dtRawData (uUnique, uId , uMeterType, uRealDate, uRealDateTime, uUserid, cID, cIsUsed, cDate, cWD, cTime,cTrack, cType, cValue, cMmolValue, cEvent,cOther)values('"
-                         + EscapeSqlText(sss) + "','"
+                         + EscapeSql(sss) + "','"
                          + uId.ToString() + "'," + m_uchDeviceType.ToString() + ",#"
                          + dt.ToString(sDateTimeFormatString2) +"#,#"
                          + dt.ToString(sDateTimeFormatString) + "#,'"
-                         + EscapeSqlText(m_CurrentUserID) + "',"
+                         + EscapeSql(m_CurrentUserID) + "',"
                          + (id+ id_index).ToString() + ", true, '" + dt.ToShortDateString() + "', '"
                          + dt.DayOfWeek.ToString() + "', '"
                          + dt.ToShortTimeString() + "','" 
                          + GetTrack(dt.Hour) + "', 'Glucose', "
                          + m_Infos[i].Value.ToString() + "," + cMmolValue.ToString("0.00", CultureInfo.InvariantCulture)+ ", '"
                          + meal +"','"
-                         + EscapeSqlText(m_Infos[i].Other) + "')";
+                         + EscapeSql(m_Infos[i].Other) + "')";
                     list_sql.Add(sql);
                 }
             }
             // All inserts are sent as one batch after the loop.
             dataQuery.InsertRecords(list_sql);
-            sql = "select * from dtRawData where uUserid = '" + EscapeSqlText(m_CurrentUserID) + "' order by uRealDateTime desc";
+            sql = "select * from dtRawData where uUserid = '" + EscapeSql(m_CurrentUserID) + "' order by uRealDateTime desc";
             DataSet ds2 = dataQuery.getDataSet("s1", sql);
             if (ds2.Tables.Count > 0 && ds2.Tables[0].Rows.Count > 0)
             {
@@ -518,7 +511,7 @@ namespace Report1
                 }
                 if (flag)
                 {
-                    sql = "update dtUserInfo set DateIntervalFrom = #" + dtFrom.ToString(sDateTimeFormatString) + "#, DateIntervalTo = #" + dtTo.ToString(sDateTimeFormatString) + "# where UserID = '" + EscapeSqlText(m_CurrentUserID) + "'";
+                    sql = "update dtUserInfo set DateIntervalFrom = #" + dtFrom.ToString(sDateTimeFormatString) + "#, DateIntervalTo = #" + dtTo.ToString(sDateTimeFormatString) + "# where UserID = '" + EscapeSql(m_CurrentUserID) + "'";
                     dataQuery.updateSQL(sql);
                     Invoke((MethodInvoker)delegate { lbDateInterval.Text = dtFrom.ToShortDateString() + "     --------     " + dtTo.ToShortDateString(); });
                 }

@@ -285,17 +285,6 @@ namespace Report1
         private int m_YearSince = 2000;
 
 
-        /// <summary>
-        /// Doubles every single quote so the value can sit inside a quoted SQL literal, e.g. O'Neil
-        /// becomes O''Neil. Null stays null, and when concatenated into the query text it adds
-        /// nothing.
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            // The check is done before Replace, since calling Replace on null would throw.
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         private void LoadGrid()
         {
             dg1.Visible = true;
@@ -304,7 +293,7 @@ namespace Report1
             // strict "<", so when dtTo is at midnight every reading on the dtTo day is included.
             // The format keeps hours, minutes and seconds, so any time part on dtFrom or dtTo
             // shifts both bounds.
-            string gridSql = "select * from dtRawData where uUserid='" + SqlText(m_CurrentUserID) + "' and uRealDateTime >= #" + dtFrom.ToString(sDateTimeFormatString) + "#" + " and uRealDateTime < #" + dtTo.AddDays(1).ToString(sDateTimeFormatString) + "# order by cId ASC";
+            string gridSql = "select * from dtRawData where uUserid='" + EscapeSql(m_CurrentUserID) + "' and uRealDateTime >= #" + dtFrom.ToString(sDateTimeFormatString) + "#" + " and uRealDateTime < #" + dtTo.AddDays(1).ToString(sDateTimeFormatString) + "# order by cId ASC";
             dsGrid = dq.getDataSet("s1", gridSql);
             dg1.Columns.Clear();
             // An empty DataSet with no tables is taken to mean the query failed. The error dialog
@@ -398,7 +387,7 @@ namespace Report1
         {
             // Only statistics rows for the current user are loaded, in whatever order the database
             // returns them.
-            string strSql = "select * from dtSumStatistics where uUserid='" + SqlText(m_CurrentUserID) + "'";
+            string strSql = "select * from dtSumStatistics where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dsSumStatics = dq.getDataSet("s1", strSql);
             dgSummaryAvg.Columns.Clear();
             if (dsSumStatics.Tables.Count > 0)
@@ -442,7 +431,7 @@ namespace Report1
         private void LoadSumGrid()
         {
             // Rows come newest first, while the reading grid is ordered by ascending cId.
-            string gridSql = "select * from dtSumRaw where uUserid='" + SqlText(m_CurrentUserID) + "' order by uRealDateTime Desc";
+            string gridSql = "select * from dtSumRaw where uUserid='" + EscapeSql(m_CurrentUserID) + "' order by uRealDateTime Desc";
             dsSumGrid = dq.getDataSet("s1", gridSql);
             dgSummaryRaw.Columns.Clear();
             if (dsSumGrid.Tables.Count > 0)

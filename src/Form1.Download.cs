@@ -46,7 +46,7 @@ namespace Report1
             btnViewDistribution.CheckState = CheckState.Checked;
             // The +256 sets the flag that makes DoWork regenerate data. For example, a mode value
             // of n is sent as n + 256 and decoded back with & 255.
-            int argu = (((int)currentViewMode - 0) + 256);
+            int argu = (int)currentViewMode + 256;
             backgroundWorker1.RunWorkerAsync(argu);
             return;
         }
@@ -73,7 +73,7 @@ namespace Report1
             currentViewMode = ViewMode.vmAvgSum;
             UncheckAllViewBtn();
             btnViewSummary.CheckState = CheckState.Checked;
-            int argu = (((int)currentViewMode - 0) + 256);
+            int argu = (int)currentViewMode + 256;
             backgroundWorker1.RunWorkerAsync(argu);
             return;
         }
@@ -172,7 +172,7 @@ namespace Report1
                     LoadGrid();
                     return;
                 }
-                int argument = ((int)currentViewMode - 0) + 256;
+                int argument = (int)currentViewMode + 256;
                 backgroundWorker1.RunWorkerAsync(argument);
             }
             return;
@@ -309,7 +309,7 @@ namespace Report1
                         e.Result = 0;
                         return;
                     }
-                    DateTime temp = new DateTime((int)m_Infos[m_RecordIndex].Year, (int)m_Infos[m_RecordIndex].Month, (int)m_Infos[m_RecordIndex].Day, (int)m_Infos[m_RecordIndex].Hour, (int)m_Infos[m_RecordIndex].Minute, (int)m_Infos[m_RecordIndex].Second);
+                    DateTime temp = new DateTime(m_Infos[m_RecordIndex].Year, m_Infos[m_RecordIndex].Month, m_Infos[m_RecordIndex].Day, m_Infos[m_RecordIndex].Hour, m_Infos[m_RecordIndex].Minute, m_Infos[m_RecordIndex].Second);
                     // Reading stops at the first record that is not newer than the user's newest
                     // stored reading. Every record before it is new, so nInterruptDlddByDtOld
                     // becomes the count of records to insert.
@@ -433,11 +433,11 @@ namespace Report1
                 // rest are skipped.
                 if (i < nInterruptDlddByDtOld)
                 {
-                    DateTime dt = new DateTime((int)m_Infos[i].Year, (int)m_Infos[i].Month, (int)m_Infos[i].Day, (int)m_Infos[i].Hour, (int)m_Infos[i].Minute, (int)m_Infos[i].Second);
+                    DateTime dt = new DateTime(m_Infos[i].Year, m_Infos[i].Month, m_Infos[i].Day, m_Infos[i].Hour, m_Infos[i].Minute, m_Infos[i].Second);
                     Guid uId = Guid.NewGuid();
                     // mg/dL is converted to mmol/L by dividing by 18. For example, 180 gives
                     // 10.00.
-                    double cMmolValue = (int)((uint)m_Infos[i].Value) / 18.0;
+                    double cMmolValue = m_Infos[i].Value / 18.0;
                     string meal = "";
                     if (m_Infos[i].MealType == 1) { meal = "Pre-meal"; }
                     else if(m_Infos[i].MealType == 2) { meal = "Post-meal"; }
@@ -481,7 +481,7 @@ namespace Report1
                 }
                 catch (OleDbException oleDbException)
                 {
-                    Debug_Db_Print(oleDbException.Message.ToString());
+                    Debug_Db_Print(oleDbException.Message);
                 }
                 finally
                 {

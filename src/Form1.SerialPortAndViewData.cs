@@ -362,7 +362,7 @@ namespace Report1
                     m_RecordIndex++;
                     // Percent complete. m_maxRecord must be non-zero here, or the division throws.
                     formload.label4_set(m_RecordIndex * 100 / m_maxRecord);
-                    formload.progressBar1_set(m_RecordIndex * 100 / (int)m_maxRecord);
+                    formload.progressBar1_set(m_RecordIndex * 100 / m_maxRecord);
                 }
             }
         }
@@ -674,14 +674,11 @@ namespace Report1
             dataQuery dq = new dataQuery();
             string sql;
 
-            sql = "";
             sql = "delete * from dtSumAverage where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
 
             string sField;
             string sStep;
-            sField = "";
-            sStep = "";
-            int step = 1;
+            int nType = 1;
             dq.updateSQL(sql);
 
             if (Unit.ToUpper() == "MMOL/L")
@@ -695,24 +692,21 @@ namespace Report1
                 sStep = "30";
             }
 
-            GenAvgItem(dq, step, sField, sPrebr, ColorsOf7Items[0], sStep);
-            GenAvgItem(dq, step, sField, sPostbr, ColorsOf7Items[1], sStep);
-            GenAvgItem(dq, step, sField, sPrelu, ColorsOf7Items[2], sStep);
-            GenAvgItem(dq, step, sField, sPostlu, ColorsOf7Items[3], sStep);
-            GenAvgItem(dq, step, sField, sPredi, ColorsOf7Items[4], sStep);
-            GenAvgItem(dq, step, sField, sPostdi, ColorsOf7Items[5], sStep);
-            GenAvgItem(dq, step, sField, sBedTi, ColorsOf7Items[6], sStep);
+            GenAvgItem(dq, nType, sField, sPrebr, ColorsOf7Items[0], sStep);
+            GenAvgItem(dq, nType, sField, sPostbr, ColorsOf7Items[1], sStep);
+            GenAvgItem(dq, nType, sField, sPrelu, ColorsOf7Items[2], sStep);
+            GenAvgItem(dq, nType, sField, sPostlu, ColorsOf7Items[3], sStep);
+            GenAvgItem(dq, nType, sField, sPredi, ColorsOf7Items[4], sStep);
+            GenAvgItem(dq, nType, sField, sPostdi, ColorsOf7Items[5], sStep);
+            GenAvgItem(dq, nType, sField, sBedTi, ColorsOf7Items[6], sStep);
 
             string[] sTrack = { sPrebr, sPostbr, sPrelu, sPostlu, sPredi, sPostdi, sBedTi };
 
             //summary
             dataQuery dq1 = new dataQuery();
-            sql = "";
             sql = "delete * from dtSumStatistics where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dq1.updateSQL(sql);
 
-            sField = "";
-            sStep = "";
             if (Unit.ToUpper() == "MMOL/L")
             {
                 sField = "cMmolValue";
@@ -731,7 +725,6 @@ namespace Report1
             DataSet ds;
             for (int i = 0; i < 7; ++i)
             {
-                sql = "";
                 sql = "select count(*),Max(" + sField + "),Min(" + sField + "),avg(" + sField + "),stdev(" + sField + ")  from dtRawData where " + GetIntervalFilterString() + " and cTrack ='" + sTrack[i] + "'";
                 ds = dq1.getDataSet("s1", sql);
                 // A group with no readings keeps 0 in every statistic, because TryParse on an
@@ -746,27 +739,22 @@ namespace Report1
                 }
             }
 
-            sql = "";
             sql = "insert into dtSumStatistics (uUserid, TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "', 'Readings', " + ReadingNum[0].ToString("0") + "," + ReadingNum[1].ToString("0") + "," + ReadingNum[2].ToString("0") + "," + ReadingNum[3].ToString("0") + "," + ReadingNum[4].ToString("0") + "," + ReadingNum[5].ToString("0") + "," + ReadingNum[6].ToString("0") + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
-            sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Maximum', " + nMax[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
-            sql = "";
             sql = "insert into dtSumStatistics (uUserid, TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Minimum', " + nMin[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
-            sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Average', " + Avg[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
 
-            sql = "";
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Standard Dev', " + Std[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
             dq1.InsertRecord(sql);
@@ -775,13 +763,10 @@ namespace Report1
             // below.
             string[] sTrack1 = { sPrebr, sPostbr, sPrelu, sPostlu, sPredi, sPostdi, sBedTi };
             dataQuery dq2 = new dataQuery();
-            sql = "";
             sql = "delete * from dtSumRaw where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dq2.updateSQL(sql);
 
 
-            sField = "";
-            sStep = "";
             if (Unit.ToUpper() == "MMOL/L")
             {
                 sField = "cMmolValue";
@@ -806,7 +791,6 @@ namespace Report1
 
             for (int i = 0; i < 7; ++i)
             {
-                sql = "";
                 sql = "select uRealDate as uRealDateTime, (avg(" + sField + "))as AvgValue from dtRawData where uUserid ='" + EscapeSql(m_CurrentUserID) + "' and";
                 sql += " (uRealDateTime >=#" + dtStart.ToString(sDateTimeFormatString) + "# and uRealDateTime <#";
                 // The query reaches NumOfDays + 1 days ahead. Rows past the window are dropped by
@@ -850,9 +834,8 @@ namespace Report1
                 }
                 con.Close();
             }
-            catch (OleDbException e)
+            catch (OleDbException)
             {
-                string msge = e.Message.ToString();
                 // The view stays dirty, so that it is built again.
                 return;
             }
@@ -879,8 +862,6 @@ namespace Report1
             string sql;
             string sField;
             string sStep;
-            sField = "";
-            sStep = "";
             if (Unit.ToUpper() == "MMOL/L")
             {
                 sField = "cMmolValue";
@@ -915,15 +896,12 @@ namespace Report1
         {
             dataQuery dq = new dataQuery();
             string sql;
-            sql = "";
             sql = "delete * from dtDistribution where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dq.updateSQL(sql);
 
             string strField;
             int nStep;
 
-            strField = "";
-            nStep = 0;
             if (Unit.ToUpper() == "MMOL/L")
             {
                 strField = "cMmolValue";
@@ -996,7 +974,6 @@ namespace Report1
             dataQuery dq = new dataQuery();
             string sql;
 
-            sql = "";
             sql = "delete * from dtTestFreq where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dq.updateSQL(sql);
 
@@ -1049,12 +1026,10 @@ namespace Report1
             dataQuery dq = new dataQuery();
             string sql;
 
-            sql = "";
             sql = "delete * from dtHourly where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             string sField;
             dq.updateSQL(sql);
 
-            sField = "";
             if (Unit.ToUpper() == "MMOL/L")
             {
                 sField = "cMmolValue";

@@ -976,10 +976,9 @@ namespace Report1
             {
                 // Lookup uses the int value, since the table keys are boxed ints; a byte key would
                 // never match.
-                byte key = (byte)m_uchDeviceType;
                 if (TableProducts.Contains((int)m_uchDeviceType))
                 {
-                    ProductInfo pInfo = new ProductInfo((ProductInfo)TableProducts[(int)key]);
+                    ProductInfo pInfo = new ProductInfo((ProductInfo)TableProducts[(int)m_uchDeviceType]);
 
                     return pInfo.sProductName;
                 }
@@ -997,10 +996,9 @@ namespace Report1
         {
             if (m_MeterVersion == 1)
             {
-                byte key = (byte)m_uchDeviceType;
                 if (TableProducts.Contains((int)m_uchDeviceType))
                 {
-                    ProductInfo pInfo = new ProductInfo((ProductInfo)TableProducts[(int)key]);
+                    ProductInfo pInfo = new ProductInfo((ProductInfo)TableProducts[(int)m_uchDeviceType]);
 
                     return pInfo.ProductPhotoIndex;
                 }

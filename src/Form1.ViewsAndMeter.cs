@@ -515,13 +515,11 @@ namespace Report1
             {
                 // Version-1 meters are looked up by their numeric device type; the check and the
                 // lookup must use the same integer key or the Hashtable lookup misses.
-                byte typeByte = (byte)m_uchDeviceType;
-
                 if (TableProducts.Contains((int)m_uchDeviceType))
                 {
                     // A copy of the table entry is made, so the shared table is not touched when
                     // the photo index is read.
-                    ProductInfo prob = new ProductInfo((ProductInfo)TableProducts[(int)typeByte]);
+                    ProductInfo prob = new ProductInfo((ProductInfo)TableProducts[(int)m_uchDeviceType]);
                     return imageDevices.Images[prob.ProductPhotoIndex];
                 }
             }

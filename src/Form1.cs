@@ -276,8 +276,7 @@ namespace Report1
             // user. Otherwise they keep the DateTime default.
             LoadGrid();
             btnViewGrid.CheckState = CheckState.Checked;
-            int n=2;
-            backgroundWorker1.RunWorkerAsync(n);
+            backgroundWorker1.RunWorkerAsync((int)ViewMode.vmPie);
 
             reportViewer1.RefreshReport();
         }

@@ -86,15 +86,15 @@ namespace Report1
             {
                 if (m_CurrentUserID == "")
                 {
-                    FormMsg formMsg10 = new FormMsg("Notice", sMsgContent1);
-                    formMsg10.ShowDialog();
+                    FormMsg formMsg = new FormMsg("Notice", sMsgContent1);
+                    formMsg.ShowDialog();
                     btnUser_Click(sender, e);
                     return;
                 }
                 if (backWorkInsertData.IsBusy || backgroundWorker1.IsBusy)
                 {
-                    FormMsg formMsg11 = new FormMsg("Notice", sMsgContent3);
-                    formMsg11.ShowDialog();
+                    FormMsg formMsg = new FormMsg("Notice", sMsgContent3);
+                    formMsg.ShowDialog();
                 }
                 else
                 {
@@ -104,8 +104,8 @@ namespace Report1
             }
             else
             {
-                FormMsg formMsg12 = new FormMsg("Information", "test version , only Pie Print");
-                formMsg12.ShowDialog();
+                FormMsg formMsg = new FormMsg("Information", "test version , only Pie Print");
+                formMsg.ShowDialog();
             }
             return;
         }
@@ -216,10 +216,10 @@ namespace Report1
             }
             // Waits up to 30 × 500 ms, 15 seconds, for the report viewer to finish rendering
             // before the worker completes.
-            int num = 30;
+            int nWaitCount = 30;
             while (IsReportviewerBusy)
             {
-                if (--num < 0)
+                if (--nWaitCount < 0)
                 {
                     break;
                 }
@@ -309,11 +309,11 @@ namespace Report1
                         e.Result = 0;
                         return;
                     }
-                    DateTime temp = new DateTime(m_Infos[m_RecordIndex].Year, m_Infos[m_RecordIndex].Month, m_Infos[m_RecordIndex].Day, m_Infos[m_RecordIndex].Hour, m_Infos[m_RecordIndex].Minute, m_Infos[m_RecordIndex].Second);
+                    DateTime recordTime = new DateTime(m_Infos[m_RecordIndex].Year, m_Infos[m_RecordIndex].Month, m_Infos[m_RecordIndex].Day, m_Infos[m_RecordIndex].Hour, m_Infos[m_RecordIndex].Minute, m_Infos[m_RecordIndex].Second);
                     // Reading stops at the first record that is not newer than the user's newest
                     // stored reading. Every record before it is new, so nInterruptDlddByDtOld
                     // becomes the count of records to insert.
-                    if (temp <= dtMaxOfCurUser)
+                    if (recordTime <= dtMaxOfCurUser)
                     {
                         CancelLoad();
                         nInterruptDlddByDtOld = m_RecordIndex;
@@ -448,10 +448,10 @@ namespace Report1
                     int id_index = nInterruptDlddByDtOld - 1 - i;
                     // uUnique joins the user, the reading time, the device type and the value into
                     // one key for the reading.
-                    string sss = m_CurrentUserID + dt.ToString(sDateTimeFormatString) + m_uchDeviceType.ToString() + m_Infos[i].Value.ToString();
+                    string sUnique = m_CurrentUserID + dt.ToString(sDateTimeFormatString) + m_uchDeviceType.ToString() + m_Infos[i].Value.ToString();
 
                     sql = "insert into dtRawData (uUnique, uId , uMeterType, uRealDate, uRealDateTime, uUserid, cID, cIsUsed, cDate, cWD, cTime,cTrack, cType, cValue, cMmolValue, cEvent,cOther)values('"
-                         + EscapeSql(sss) + "','"
+                         + EscapeSql(sUnique) + "','"
                          + uId.ToString() + "'," + m_uchDeviceType.ToString() + ",#"
                          + dt.ToString(sDateTimeFormatString2) +"#,#"
                          + dt.ToString(sDateTimeFormatString) + "#,'"
@@ -490,26 +490,26 @@ namespace Report1
                         OleCon.Close();
                     }
                 }
-                DateTime.TryParse(ds2.Tables[0].Rows[0]["uRealDateTime"].ToString(), out DateTime begin);
+                DateTime.TryParse(ds2.Tables[0].Rows[0]["uRealDateTime"].ToString(), out DateTime end);
                 // The interval end is set one day past the newest reading so that the reading's
                 // own day is inside the range.
-                begin = begin.AddDays(1.0);
+                end = end.AddDays(1.0);
                 // The query is sorted descending, so the last row holds the oldest reading.
-                DateTime.TryParse(ds2.Tables[0].Rows[ds2.Tables[0].Rows.Count - 1]["uRealDateTime"].ToString(), out DateTime d);
-                bool flag = false;
+                DateTime.TryParse(ds2.Tables[0].Rows[ds2.Tables[0].Rows.Count - 1]["uRealDateTime"].ToString(), out DateTime start);
+                bool widened = false;
                 // The stored interval only ever widens here, to cover both the oldest and the
                 // newest reading.
-                if (d < dtFrom)
+                if (start < dtFrom)
                 {
-                    dtFrom = d;
-                    flag = true;
+                    dtFrom = start;
+                    widened = true;
                 }
-                if (begin > dtTo)
+                if (end > dtTo)
                 {
-                    dtTo = begin;
-                    flag = true;
+                    dtTo = end;
+                    widened = true;
                 }
-                if (flag)
+                if (widened)
                 {
                     sql = "update dtUserInfo set DateIntervalFrom = #" + dtFrom.ToString(sDateTimeFormatString) + "#, DateIntervalTo = #" + dtTo.ToString(sDateTimeFormatString) + "# where UserID = '" + EscapeSql(m_CurrentUserID) + "'";
                     dataQuery.updateSQL(sql);
@@ -559,10 +559,10 @@ namespace Report1
                 m_MeterVersion = 0;
                 // A low nibble of 3 means a meter answered on this port. The high nibble carries
                 // the meter version that is read below.
-                int mvalue = SearchMeter(1, nComPort);
-                if ((mvalue & 0xF) == 0x3)
+                int nMeterVer = SearchMeter(1, nComPort);
+                if ((nMeterVer & 0xF) == 0x3)
                 {
-                    m_MeterVersion = (mvalue & 0xF0) >> 4;
+                    m_MeterVersion = (nMeterVer & 0xF0) >> 4;
                     m_bNewUSBMeter = false;
                     m_bReadyForLoad = true;
                     m_uchDeviceType = QueryMeterModel();
@@ -595,11 +595,11 @@ namespace Report1
                     else if (m_MeterVersion == 2)
                     {
                         byte[] str = new byte[64];
-                        int rr = (int)QueryMeterModelStr(str);
-                        if (rr > 0)
+                        int nLength = (int)QueryMeterModelStr(str);
+                        if (nLength > 0)
                         {
                             ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                            m_sUSBMeterType = asciiEncoding.GetString(str, 0, rr);
+                            m_sUSBMeterType = asciiEncoding.GetString(str, 0, nLength);
                         }
                         // Clearing the meter is enabled only for version 1 meters.
                         btnClear.Enabled = false;
@@ -682,10 +682,10 @@ namespace Report1
             nComPort = m_BTComs[m_nBTCurCom++];
             fmb.lbStatus_set("COM" + nComPort.ToString() + " Queryed");
             m_MeterVersion = 0;
-            int mvalue = SearchMeter(1, nComPort);
-            if ((mvalue & 0xF) == 0x3)
+            int nMeterVer = SearchMeter(1, nComPort);
+            if ((nMeterVer & 0xF) == 0x3)
             {
-                m_MeterVersion = (mvalue & 0xF0) >> 4;
+                m_MeterVersion = (nMeterVer & 0xF0) >> 4;
                 m_bNewUSBMeter = false;
                 m_bReadyForLoad = true;
                 m_uchDeviceType = QueryMeterModel();
@@ -713,11 +713,11 @@ namespace Report1
                 else if (m_MeterVersion == 2)
                 {
                     byte[] str = new byte[64];
-                    int rr = (int)QueryMeterModelStr(str);
-                    if (rr > 0)
+                    int nLength = (int)QueryMeterModelStr(str);
+                    if (nLength > 0)
                     {
                         ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                        m_sUSBMeterType = asciiEncoding.GetString(str, 0, rr);
+                        m_sUSBMeterType = asciiEncoding.GetString(str, 0, nLength);
                     }
                     btnClear.Enabled = false;
                     DeviceLogo.Visible = true;
@@ -940,16 +940,16 @@ namespace Report1
                             {
                                 // Each record is 5 bytes. The record address is sent as a
                                 // big-endian 16-bit value in buf[1] and buf[2].
-                                int num3 = m_RecordIndex * 5;
+                                int nAddress = m_RecordIndex * 5;
 
                                 buf[0] = 92;
                                 if (m_bBlueTooth)
                                 {
                                     // Over Bluetooth the address is shifted by one record. For
                                     // example, index 10 gives 55, sent as 0x00 and 0x37.
-                                    num3 += 5;
-                                    buf[1] = (byte)((num3 & 0xFF00) >> 8);
-                                    buf[2] = (byte)(num3 & 0xFF);
+                                    nAddress += 5;
+                                    buf[1] = (byte)((nAddress & 0xFF00) >> 8);
+                                    buf[2] = (byte)(nAddress & 0xFF);
                                 }
                                 else
                                 {
@@ -959,14 +959,14 @@ namespace Report1
                                         // 0x830. For example, index 301 gives 0x835, sent as 0x08
                                         // and 0x35. Below 300 the address is index * 5, for
                                         // example 10 gives 0x00 and 0x32.
-                                        num3 = 0x830 + (m_RecordIndex - 300) * 5;
-                                        buf[1] = (byte)((num3 & 0xFF00) >> 8);
-                                        buf[2] = (byte)(num3 & 0xFF);
+                                        nAddress = 0x830 + (m_RecordIndex - 300) * 5;
+                                        buf[1] = (byte)((nAddress & 0xFF00) >> 8);
+                                        buf[2] = (byte)(nAddress & 0xFF);
                                     }
                                     else
                                     {
-                                        buf[1] = (byte)((num3 & 0xFF00) >> 8);
-                                        buf[2] = (byte)(num3 & 0xFF);
+                                        buf[1] = (byte)((nAddress & 0xFF00) >> 8);
+                                        buf[2] = (byte)(nAddress & 0xFF);
                                     }
                                 }
                                 buf[3] = 13;

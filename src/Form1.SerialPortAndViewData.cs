@@ -700,12 +700,13 @@ namespace Report1
             GenAvgItem(dq, nType, sField, sPostdi, ColorsOf7Items[5], sStep);
             GenAvgItem(dq, nType, sField, sBedTi, ColorsOf7Items[6], sStep);
 
+            // The group order must match the column order TypePrebr..TypeBedti in the inserts
+            // below.
             string[] sTrack = { sPrebr, sPostbr, sPrelu, sPostlu, sPredi, sPostdi, sBedTi };
 
             //summary
-            dataQuery dq1 = new dataQuery();
             sql = "delete * from dtSumStatistics where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
-            dq1.updateSQL(sql);
+            dq.updateSQL(sql);
 
             if (Unit.ToUpper() == "MMOL/L")
             {
@@ -726,7 +727,7 @@ namespace Report1
             for (int i = 0; i < 7; ++i)
             {
                 sql = "select count(*),Max(" + sField + "),Min(" + sField + "),avg(" + sField + "),stdev(" + sField + ")  from dtRawData where " + GetIntervalFilterString() + " and cTrack ='" + sTrack[i] + "'";
-                ds = dq1.getDataSet("s1", sql);
+                ds = dq.getDataSet("s1", sql);
                 // A group with no readings keeps 0 in every statistic, because TryParse on an
                 // empty value yields 0.
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count == 1)
@@ -741,30 +742,26 @@ namespace Report1
 
             sql = "insert into dtSumStatistics (uUserid, TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "', 'Readings', " + ReadingNum[0].ToString("0") + "," + ReadingNum[1].ToString("0") + "," + ReadingNum[2].ToString("0") + "," + ReadingNum[3].ToString("0") + "," + ReadingNum[4].ToString("0") + "," + ReadingNum[5].ToString("0") + "," + ReadingNum[6].ToString("0") + ",'" + NumOfDays.ToString() + "Days Average Summary')";
-            dq1.InsertRecord(sql);
+            dq.InsertRecord(sql);
 
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Maximum', " + nMax[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMax[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
-            dq1.InsertRecord(sql);
+            dq.InsertRecord(sql);
 
             sql = "insert into dtSumStatistics (uUserid, TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Minimum', " + nMin[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + nMin[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
-            dq1.InsertRecord(sql);
+            dq.InsertRecord(sql);
 
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Average', " + Avg[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Avg[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
-            dq1.InsertRecord(sql);
+            dq.InsertRecord(sql);
 
             sql = "insert into dtSumStatistics (uUserid,TypeStat, TypePrebr, TypePostbr, TypePrelu, TypePostlu, TypePredi, TypePostdi,TypeBedti, TypeDays)";
             sql += "values('" + EscapeSql(m_CurrentUserID) + "','Standard Dev', " + Std[0].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[1].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[2].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[3].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[4].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[5].ToString(sStep, CultureInfo.InvariantCulture) + "," + Std[6].ToString(sStep, CultureInfo.InvariantCulture) + ",'" + NumOfDays.ToString() + "Days Average Summary')";
-            dq1.InsertRecord(sql);
+            dq.InsertRecord(sql);
 
-            // The group order must match the column order TypePrebr..TypeBedti in the insert
-            // below.
-            string[] sTrack1 = { sPrebr, sPostbr, sPrelu, sPostlu, sPredi, sPostdi, sBedTi };
-            dataQuery dq2 = new dataQuery();
             sql = "delete * from dtSumRaw where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
-            dq2.updateSQL(sql);
+            dq.updateSQL(sql);
 
 
             if (Unit.ToUpper() == "MMOL/L")
@@ -796,8 +793,8 @@ namespace Report1
                 // The query reaches NumOfDays + 1 days ahead. Rows past the window are dropped by
                 // the Contains check below.
                 sql += dtStart.AddDays(NumOfDays + 1).ToString(sDateTimeFormatString) + "#)";
-                sql += " and cIsUsed =true and cTrack ='" + sTrack1[i] + "' group by uRealDate";
-                ds = dq2.getDataSet("s1", sql);
+                sql += " and cIsUsed =true and cTrack ='" + sTrack[i] + "' group by uRealDate";
+                ds = dq.getDataSet("s1", sql);
                 if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
                     for (int j = 0; j < ds.Tables[0].Rows.Count; j++)
@@ -927,7 +924,7 @@ namespace Report1
         private void GenDisItem(dataQuery dq1, string sField, int index, int step)
         {
             string sql;
-            string sName;
+            string sCount;
             int p1, p2;
             int low, high;
 
@@ -959,13 +956,13 @@ namespace Report1
                 sql = "select count(*) from dtRawData where " + GetFilterString() + " and (" + sField + " > " + low + " and " + sField + " <= " + high + ")";
             }
 
-            sName = dq1.getOneRecord("s1", sql);
-            if (sName == "")
-                sName = "0";
+            sCount = dq1.getOneRecord("s1", sql);
+            if (sCount == "")
+                sCount = "0";
 
             sql = "insert into dtDistribution (uUserid, TypeIndex, TypeName, TypeValue, TypeColor,TypeUnit)values('" + EscapeSql(m_CurrentUserID) + "',";
             // Colors repeat every 7 buckets because there are only seven of them.
-            sql += index.ToString() + ",'" + p1.ToString() + "-" + p2.ToString() + "', " + sName + ", '" + ColorsOf7Items[index % 7] + "','Glucose(" + EscapeSql(Unit) + ")')";
+            sql += index.ToString() + ",'" + p1.ToString() + "-" + p2.ToString() + "', " + sCount + ", '" + ColorsOf7Items[index % 7] + "','Glucose(" + EscapeSql(Unit) + ")')";
             dq1.InsertRecord(sql);
         }
 
@@ -989,10 +986,10 @@ namespace Report1
             // an interval of 0.
             sql = "select Max(TypeValue) from dtTestFreq where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
 
-            string sName = dq.getOneRecord("s1", sql);                
-            int nAap;
-            int.TryParse(sName, out nAap);           
-            int nInterval = nAap / 10;
+            string sCount = dq.getOneRecord("s1", sql);                
+            int nMaxCount;
+            int.TryParse(sCount, out nMaxCount);           
+            int nInterval = nMaxCount / 10;
 
             sql = "update dtTestFreq set TypeInterval =" + nInterval.ToString() + " where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
             dq.updateSQL(sql);
@@ -1007,12 +1004,12 @@ namespace Report1
         private void GenTestFreq(dataQuery dq1, string sX, string sColor)
         {
             string sql;
-            string sName;
+            string sCount;
             sql = "select count(*) from dtRawData where " + GetFilterString() + " and cTrack = '" + sX + "'";
-            sName = dq1.getOneRecord("s1", sql);
-            if (sName == "")
-                sName = "0";
-            sql = "insert into dtTestFreq (uUserid,TypeName, TypeValue,TypeColor) values('" + EscapeSql(m_CurrentUserID) + "','" + sX + "', " + sName + ",'" + sColor + "')";
+            sCount = dq1.getOneRecord("s1", sql);
+            if (sCount == "")
+                sCount = "0";
+            sql = "insert into dtTestFreq (uUserid,TypeName, TypeValue,TypeColor) values('" + EscapeSql(m_CurrentUserID) + "','" + sX + "', " + sCount + ",'" + sColor + "')";
             dq1.InsertRecord(sql);
         }
 

@@ -51,22 +51,22 @@ namespace Report1
             sql = "select distinct uRealDate from dtRawData where "
                 + GetFilterString();
 
-            DataSet dr = dq1.getDataSet("s1", sql);
-            int recCntOfOneDay = 0;
+            DataSet ds = dq1.getDataSet("s1", sql);
+            int recordCount = 0;
 
-            if (dr.Tables.Count > 0)
-                recCntOfOneDay = dr.Tables[0].Rows.Count;
+            if (ds.Tables.Count > 0)
+                recordCount = ds.Tables[0].Rows.Count;
 
             // Integer division: fewer than 12 distinct dates gives an X interval of 0, and 30
             // dates gives 2, not 2.5.
-            recCntOfOneDay = recCntOfOneDay / 12;
+            recordCount = recordCount / 12;
 
             // The Y range spans from the pre-meal minimum to the post-meal maximum, so both target
             // bands fit on one axis.
             sDailyMin = TarPreMin.ToString("0.00", CultureInfo.InvariantCulture);
             sDailyMax = TarPostMax.ToString("0.00", CultureInfo.InvariantCulture);
 
-            sDailyXinterval = recCntOfOneDay.ToString();
+            sDailyXinterval = recordCount.ToString();
             sDailyYinterval = strDailyYinterval;
 
             sDailyValueField = strDailyValueField;
@@ -294,7 +294,7 @@ namespace Report1
         /// TarPreMax, and stores each share as a percentage. For example, 3 below out of 12
         /// readings gives 25.0.
         /// </summary>
-        private void GenPrePie(dataQuery dq1, string sField, string sParameter1)
+        private void GenPrePie(dataQuery dq1, string sField, string sTrack)
         {
             string sql;
             string s;
@@ -306,14 +306,14 @@ namespace Report1
             double fTemp = 0;
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
             s = dq1.getOneRecord("s1", sql);
 
             int.TryParse(s, out nTotalCnt);
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " < " + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) 
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
             s = dq1.getOneRecord("s1", sql);
 
             int.TryParse(s, out nBelowCnt);
@@ -330,7 +330,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
+                    + "','" + sTrack + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
@@ -339,7 +339,7 @@ namespace Report1
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " >= " + TarPreMin.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and " + sField + " <= " + TarPreMax.ToString("0.00", CultureInfo.InvariantCulture)
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
 
             s = dq1.getOneRecord("s1", sql);
 
@@ -355,7 +355,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
+                    + "','" + sTrack + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
@@ -363,7 +363,7 @@ namespace Report1
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " > " + TarPreMax.ToString("0.00", CultureInfo.InvariantCulture) 
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
 
             s = dq1.getOneRecord("s1", sql);
 
@@ -377,7 +377,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
+                    + "','" + sTrack + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -387,7 +387,7 @@ namespace Report1
         /// <summary>
         /// Same as GenPrePie, but the below/within/above bounds are TarPostMin and TarPostMax.
         /// </summary>
-        private void GenPostPie(dataQuery dq1, string sField, string sParameter1)
+        private void GenPostPie(dataQuery dq1, string sField, string sTrack)
         {
             string sql;
             string s;
@@ -399,7 +399,7 @@ namespace Report1
             double fTemp = 0;
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
             s = dq1.getOneRecord("s1", sql);
 
             int.TryParse(s, out nTotalCnt);
@@ -408,7 +408,7 @@ namespace Report1
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " < " + TarPostMin.ToString("0.00", CultureInfo.InvariantCulture) 
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
             s = dq1.getOneRecord("s1", sql);
 
             int.TryParse(s, out nBelowCnt);
@@ -421,7 +421,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
+                    + "','" + sTrack + "', 'Below', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
@@ -430,7 +430,7 @@ namespace Report1
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " >= " + TarPostMin.ToString("0.00", CultureInfo.InvariantCulture) 
                 + " and " + sField + " <= " + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture)
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
 
             s = dq1.getOneRecord("s1", sql);
 
@@ -444,7 +444,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
+                    + "','" + sTrack + "', 'Within', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
@@ -452,7 +452,7 @@ namespace Report1
 
             sql = "select count(*) from dtRawData where " + GetFilterString()
                 + " and " + sField + " > " + TarPostMax.ToString("0.00", CultureInfo.InvariantCulture) 
-                + " and cTrack = '" + sParameter1 + "'";
+                + " and cTrack = '" + sTrack + "'";
 
             s = dq1.getOneRecord("s1", sql);
 
@@ -466,7 +466,7 @@ namespace Report1
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','" + sParameter1 + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
+                    + "','" + sTrack + "', 'Above', " + fTemp.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -480,7 +480,7 @@ namespace Report1
         private void GenTotalPie(dataQuery dq1)
         {
             string sql = "";
-            double fBelow = 0;
+            double fShare = 0;
 
             int TotalCnt = AboveTotal + WithinTotal + BelowTotal;
 
@@ -489,34 +489,34 @@ namespace Report1
             if (TotalCnt == 0)
                 return;
 
-            fBelow = (BelowTotal * 100.0) / TotalCnt;
-            if (fBelow > 0)
+            fShare = (BelowTotal * 100.0) / TotalCnt;
+            if (fShare > 0)
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Below', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
+                    + "','Total', 'Below', " + fShare.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Blue')";
 
                 dq1.InsertRecord(sql);
             }
 
 
-            fBelow = (WithinTotal * 100.0) / TotalCnt;
-            if (fBelow > 0)
+            fShare = (WithinTotal * 100.0) / TotalCnt;
+            if (fShare > 0)
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Within', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
+                    + "','Total', 'Within', " + fShare.ToString("0.0", CultureInfo.InvariantCulture) + ", 'LawnGreen')";
 
                 dq1.InsertRecord(sql);
             }
 
 
-            fBelow = (AboveTotal * 100.0) / TotalCnt;
-            if (fBelow > 0)
+            fShare = (AboveTotal * 100.0) / TotalCnt;
+            if (fShare > 0)
             {
                 sql = "insert into dtPie (uUserid,Type, TypeName, TypeValue, TypeColor)"
                     + "values('" + m_CurrentUserID
-                    + "','Total', 'Above', " + fBelow.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
+                    + "','Total', 'Above', " + fShare.ToString("0.0", CultureInfo.InvariantCulture) + ", 'Red')";
 
                 dq1.InsertRecord(sql);
             }
@@ -778,9 +778,9 @@ namespace Report1
             }
             else
             {
-                FormMsg formYesNo = new FormMsg("Error", sMsgContent2, MessageBtn.MsgBtn_Ok,
+                FormMsg formMsg = new FormMsg("Error", sMsgContent2, MessageBtn.MsgBtn_Ok,
                     MessageIcon.MsgIcon_Error);
-                formYesNo.ShowDialog();
+                formMsg.ShowDialog();
 
                 return false;
             }

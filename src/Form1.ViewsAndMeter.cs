@@ -519,8 +519,8 @@ namespace Report1
                 {
                     // A copy of the table entry is made, so the shared table is not touched when
                     // the photo index is read.
-                    ProductInfo prob = new ProductInfo((ProductInfo)TableProducts[(int)m_uchDeviceType]);
-                    return imageDevices.Images[prob.ProductPhotoIndex];
+                    ProductInfo product = new ProductInfo((ProductInfo)TableProducts[(int)m_uchDeviceType]);
+                    return imageDevices.Images[product.ProductPhotoIndex];
                 }
             }
             else
@@ -529,8 +529,8 @@ namespace Report1
                 // TableProductV2 falls back to the generic image.
                 if (TableProductV2.Contains(m_sUSBMeterType))
                 {
-                    ProductInfo prob = new ProductInfo((ProductInfo)TableProductV2[m_sUSBMeterType]);
-                    return imageDeviceV2.Images[prob.ProductPhotoIndex];
+                    ProductInfo product = new ProductInfo((ProductInfo)TableProductV2[m_sUSBMeterType]);
+                    return imageDeviceV2.Images[product.ProductPhotoIndex];
                 }
             }
 
@@ -541,8 +541,8 @@ namespace Report1
 
         private Boolean OsVersion()
         {
-            Boolean vindows;
-            vindows = false;
+            Boolean bXpOrLater;
+            bXpOrLater = false;
 
             OperatingSystem myOS = Environment.OSVersion;
 
@@ -554,16 +554,16 @@ namespace Report1
                 {
                     if (myOS.Version.Minor != 0)
                     {
-                        vindows = true;
+                        bXpOrLater = true;
                     }
                 }
                 else if (myOS.Version.Major > 5)   // Windows Vista & Windows 7
                 {
-                    vindows = true;
+                    bXpOrLater = true;
                 }
             }
 
-            return (vindows);
+            return (bXpOrLater);
         }
 
         protected string GetMeterModelInfo()
@@ -865,20 +865,20 @@ namespace Report1
                 int iRet = QueryMeterClearMemory();
                 if (iRet == -1)
                 {
-                    FormMsg fmmCancel = new FormMsg("Notice", sMsgContent9);
-                    fmmCancel.ShowDialog();
+                    FormMsg fmmResult = new FormMsg("Notice", sMsgContent9);
+                    fmmResult.ShowDialog();
                     return;
                 }
                 else if (iRet == -2)
                 {
-                    FormMsg fmmCancel = new FormMsg("Notice", "Error Commnunication with Meter");
-                    fmmCancel.ShowDialog();
+                    FormMsg fmmResult = new FormMsg("Notice", "Error Commnunication with Meter");
+                    fmmResult.ShowDialog();
                     return;
                 }
                 else
                 {
-                    FormMsg fmmCancel = new FormMsg("Notice", "Erase record completed.");
-                    fmmCancel.ShowDialog();
+                    FormMsg fmmResult = new FormMsg("Notice", "Erase record completed.");
+                    fmmResult.ShowDialog();
                     return;
                 }
             }

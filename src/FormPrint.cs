@@ -95,12 +95,12 @@ namespace Report1
             this.PrintView1.ShowDocumentMapButton = false;
             this.PrintView1.ShowFindControls = false;
             this.PrintView1.ShowProgress = false;
-            this.PrintView1.Size = new Size(0x247, 0x1a8);
+            this.PrintView1.Size = new Size(583, 424);
             this.PrintView1.TabIndex = 1;
             this.PrintView1.ZoomMode = ZoomMode.FullPage;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(0x247, 0x1a8);
+            base.ClientSize = new Size(583, 424);
             base.Controls.Add(this.PrintView1);
             base.FormBorderStyle = FormBorderStyle.FixedDialog;
             base.Name = "FormPrint";
@@ -142,7 +142,7 @@ namespace Report1
                 OleDbConnection connection = new OleDbConnection(dataQuery.source);
                 OleDbCommand command = new OleDbCommand();
                 OleDbDataReader reader = null;
-                DataSet tempCacheDS = new dsProduct();
+                DataSet pieDS = new dsProduct();
                 DataSet userInfoDS = new dsUserInfo();
                 try
                 {
@@ -155,30 +155,30 @@ namespace Report1
                     // The Type codes in the queries differ from the table names they fill, for
                     // example PreBr fills dtPreBf. Each query is paired with its table only by
                     // this order of statements.
-                    tempCacheDS.Tables["dtPreBf"].Load(reader);
+                    pieDS.Tables["dtPreBf"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'PostBr' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtPostBf"].Load(reader);
+                    pieDS.Tables["dtPostBf"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'PreLu' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtPreLunch"].Load(reader);
+                    pieDS.Tables["dtPreLunch"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'PostLu' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtPostLunch"].Load(reader);
+                    pieDS.Tables["dtPostLunch"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'PreDi' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtPreDinner"].Load(reader);
+                    pieDS.Tables["dtPreDinner"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'PostDi'and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtPostDinner"].Load(reader);
+                    pieDS.Tables["dtPostDinner"].Load(reader);
                     command.CommandText = "Select * FROM dtPie where Type = 'BedTi' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtBedTime"].Load(reader);
+                    pieDS.Tables["dtBedTime"].Load(reader);
                     // The Total slot is loaded into its own table next to the seven meal-time
                     // slots.
                     command.CommandText = "Select * FROM dtPie where Type = 'Total' and uUserid=?";
                     reader = command.ExecuteReader();
-                    tempCacheDS.Tables["dtTotal"].Load(reader);
+                    pieDS.Tables["dtTotal"].Load(reader);
                     command.CommandText = "Select UserID, UserName, TargetPremealMin, TargetPremealMax, TargetPostmealMin, TargetPostmealMax,DateIntervalFrom,DateIntervalTo, Unit FROM dtUserInfo where UserID =?";
                     reader = command.ExecuteReader();
                     userInfoDS.Tables["dtCurReportInfo"].Load(reader);
@@ -196,42 +196,42 @@ namespace Report1
                     ReportDataSource preBreakfastSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPreBf",
-                        Value = tempCacheDS.Tables["dtPreBf"]
+                        Value = pieDS.Tables["dtPreBf"]
                     };
                     ReportDataSource postBreakfastSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPostBf",
-                        Value = tempCacheDS.Tables["dtPostBf"]
+                        Value = pieDS.Tables["dtPostBf"]
                     };
                     ReportDataSource preLunchSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPreLunch",
-                        Value = tempCacheDS.Tables["dtPreLunch"]
+                        Value = pieDS.Tables["dtPreLunch"]
                     };
                     ReportDataSource postLunchSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPostLunch",
-                        Value = tempCacheDS.Tables["dtPostLunch"]
+                        Value = pieDS.Tables["dtPostLunch"]
                     };
                     ReportDataSource preDinnerSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPreDinner",
-                        Value = tempCacheDS.Tables["dtPreDinner"]
+                        Value = pieDS.Tables["dtPreDinner"]
                     };
                     ReportDataSource postDinnerSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtPostDinner",
-                        Value = tempCacheDS.Tables["dtPostDinner"]
+                        Value = pieDS.Tables["dtPostDinner"]
                     };
                     ReportDataSource bedTimeSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtBedTime",
-                        Value = tempCacheDS.Tables["dtBedTime"]
+                        Value = pieDS.Tables["dtBedTime"]
                     };
                     ReportDataSource totalSource = new ReportDataSource
                     {
                         Name = "dsProduct_dtTotal",
-                        Value = tempCacheDS.Tables["dtTotal"]
+                        Value = pieDS.Tables["dtTotal"]
                     };
                     ReportDataSource userInfoSource = new ReportDataSource
                     {

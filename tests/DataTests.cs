@@ -11,7 +11,7 @@ using Xunit;
 namespace Report1.Tests
 {
     /// <summary>
-    /// Jobs 7 (grid: interval, Use and Other saved), 17 (test data) and 18 (close saves the view
+    /// The grid (interval, Use and Other saved), test data, and closing (it saves the view
     /// flags).
     /// </summary>
     public class DataTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace Report1.Tests
 {
     /// <summary>
-    /// Jobs 2 (users), 3 (options) and 16 (about box), each through the Form1 handler that shows
+    /// The users, options and about box dialogs, each through the Form1 handler that shows
     /// its dialog, the dialog driven as a user does.
     /// </summary>
     public class DialogTests

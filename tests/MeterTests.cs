@@ -12,7 +12,7 @@ using Xunit;
 namespace Report1.Tests
 {
     /// <summary>
-    /// Jobs 1 (OEM texts), 4 (connect), 5 (download) and 6 (erase), on the MeterUsb stand-in whose
+    /// The OEM texts, connect, download and erase, on the MeterUsb stand-in whose
     /// memory is the file named by METERUSB_MEMORY.
     /// </summary>
     public class MeterTests : IDisposable

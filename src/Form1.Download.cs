@@ -311,17 +311,17 @@ namespace Report1
                     }
                     DateTime recordTime = new DateTime(m_Infos[m_RecordIndex].Year, m_Infos[m_RecordIndex].Month, m_Infos[m_RecordIndex].Day, m_Infos[m_RecordIndex].Hour, m_Infos[m_RecordIndex].Minute, m_Infos[m_RecordIndex].Second);
                     // Reading stops at the first record that is not newer than the user's newest
-                    // stored reading. Every record before it is new, so nInterruptDlddByDtOld
+                    // stored reading. Every record before it is new, so nNewRecords
                     // becomes the count of records to insert.
                     if (recordTime <= dtMaxOfCurUser)
                     {
                         CancelLoad();
-                        nInterruptDlddByDtOld = m_RecordIndex;
+                        nNewRecords = m_RecordIndex;
                         // m_RecordIndex is pushed to m_maxRecord so the completed handler treats
                         // this early stop as a finished download and still runs the insert.
                         m_RecordIndex = m_maxRecord;
                         e.Result = 1;
-                        this.formload.label2_new_set(nInterruptDlddByDtOld);
+                        this.formload.label2_new_set(nNewRecords);
                         return;
                     }
                     else 
@@ -358,7 +358,7 @@ namespace Report1
             }
             // The loop ran to the end without meeting an old record, so all m_maxRecord records
             // are inserted.
-            nInterruptDlddByDtOld = m_maxRecord;
+            nNewRecords = m_maxRecord;
             e.Result = 1;   // Download Success
         }
 
@@ -429,9 +429,9 @@ namespace Report1
             List<string> list_sql = new List<string>();
             for (int i = 0; i < m_maxRecord; i++)
             {
-                // Only the first nInterruptDlddByDtOld records are newer than the stored data. The
+                // Only the first nNewRecords records are newer than the stored data. The
                 // rest are skipped.
-                if (i < nInterruptDlddByDtOld)
+                if (i < nNewRecords)
                 {
                     DateTime dt = new DateTime(m_Infos[i].Year, m_Infos[i].Month, m_Infos[i].Day, m_Infos[i].Hour, m_Infos[i].Minute, m_Infos[i].Second);
                     Guid uId = Guid.NewGuid();
@@ -445,7 +445,7 @@ namespace Report1
                     // Records arrive newest first, so ids are reversed to rise with time. For
                     // example, with 3 new records and id 11, record 0 gets cID 13 and record 2
                     // gets cID 11.
-                    int id_index = nInterruptDlddByDtOld - 1 - i;
+                    int id_index = nNewRecords - 1 - i;
                     // uUnique joins the user, the reading time, the device type and the value into
                     // one key for the reading.
                     string sUnique = m_CurrentUserID + dt.ToString(sDateTimeFormatString) + m_uchDeviceType.ToString() + m_Infos[i].Value.ToString();
@@ -453,7 +453,7 @@ namespace Report1
                     sql = "insert into dtRawData (uUnique, uId , uMeterType, uRealDate, uRealDateTime, uUserid, cID, cIsUsed, cDate, cWD, cTime,cTrack, cType, cValue, cMmolValue, cEvent,cOther)values('"
                          + EscapeSql(sUnique) + "','"
                          + uId.ToString() + "'," + m_uchDeviceType.ToString() + ",#"
-                         + dt.ToString(sDateTimeFormatString2) +"#,#"
+                         + dt.ToString(sDateFormatString) +"#,#"
                          + dt.ToString(sDateTimeFormatString) + "#,'"
                          + EscapeSql(m_CurrentUserID) + "',"
                          + (id+ id_index).ToString() + ", true, '" + dt.ToShortDateString() + "', '"

@@ -52,7 +52,7 @@ namespace Report1 {
                         var newUnique = $"{newUserID}{randTime.ToString(sDateTimeFormatString)}52{value}";
                         var rawDataQuery = $"insert into dtRawData (uUnique, uId , uMeterType, uRealDate, uRealDateTime, uUserid, cID, cIsUsed, cDate, cWD, cTime," +
                             $"cTrack, cType, cValue, cMmolValue, cEvent)values('{newUnique}','{randGuid}',52," +
-                            $"#{randTime.ToString(sDateTimeFormatString2)}#,#{randTime.ToString(sDateTimeFormatString)}#,'{newUserID}'," +
+                            $"#{randTime.ToString(sDateFormatString)}#,#{randTime.ToString(sDateTimeFormatString)}#,'{newUserID}'," +
                             $"{j}, true, '{randTime.ToShortDateString()}', '{randTime.DayOfWeek}', " +
                             $"'{randTime.ToShortTimeString()}','{GetTrack(randTime.Hour)}', 'Glucose', {value},{mmol.ToString("0.00", CultureInfo.InvariantCulture)}, '')";
                         comm.CommandText = rawDataQuery;

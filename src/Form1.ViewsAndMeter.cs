@@ -817,7 +817,7 @@ namespace Report1
             GetMaxDateTime();
 
             // int.MaxValue is set before each download.
-            nInterruptDlddByDtOld = int.MaxValue;
+            nNewRecords = int.MaxValue;
             formload.label4_set(0);
             formload.maximum_set(100);
             formload.progressBar1_set(0);

@@ -14,7 +14,7 @@ namespace Report1
     public partial class Form1 : Form
     {
         private string sWindowTitle = "Welvirel Link";
-        private DataSet dsGrid, dsSumGrid, dsSumStatics;
+        private DataSet dsGrid, dsSumGrid, dsSumStatistics;
         dataQuery dq = new dataQuery();
         public string m_CurrentUserID = "";
 
@@ -27,7 +27,7 @@ namespace Report1
         public DateTime dtFrom, dtTo, dtStart;
         public DateTime dtMaxOfCurUser;
 
-        public int nInterruptDlddByDtOld;
+        public int nNewRecords;
 
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace Report1
         /// the date only. The colons are quoted so that no culture's time separator replaces them.
         /// </summary>
         const string sDateTimeFormatString = "yyyy-M-d H':'m':'s";
-        const string sDateTimeFormatString2 = "yyyy-M-d";
+        const string sDateFormatString = "yyyy-M-d";
         public string sDailyMin, sDailyMax, sDailyXinterval, sDailyYinterval, sDailyValueField, sDailyUnit;
         public string sSumDailyMin, sSumDailyMax, sSumDailyXinterval, sSumDailyYinterval, sSumDailyValueField, sSumDailyUnit;
         /// <summary>
@@ -387,11 +387,11 @@ namespace Report1
             // Only statistics rows for the current user are loaded, in whatever order the database
             // returns them.
             string strSql = "select * from dtSumStatistics where uUserid='" + EscapeSql(m_CurrentUserID) + "'";
-            dsSumStatics = dq.getDataSet("s1", strSql);
+            dsSumStatistics = dq.getDataSet("s1", strSql);
             dgSummaryAvg.Columns.Clear();
-            if (dsSumStatics.Tables.Count > 0)
+            if (dsSumStatistics.Tables.Count > 0)
             {
-                dgSummaryAvg.DataSource = dsSumStatics.Tables[0];
+                dgSummaryAvg.DataSource = dsSumStatistics.Tables[0];
                 for (int i = 0; i < dgSummaryAvg.Columns.Count; i++)
                 {
                     dgSummaryAvg.Columns[i].Visible = false;

@@ -180,7 +180,9 @@ namespace Report1
 
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
-            EnDnAllReportBtn(false);
+            // The buttons belong to the UI thread: changed from this thread they race with its
+            // painting, and the exception would end the work before the view is loaded.
+            Invoke((MethodInvoker)delegate { EnDnAllReportBtn(false); });
             // Arguments of 0x100 or more rebuild the view data first. The low byte always selects
             // the view to load.
             if ((int)e.Argument >= 0x100)
